@@ -132,9 +132,12 @@ namespace Microsoft.ImageMetadata
                 }
                 else
                 {
-                    // Xmp uses the default text of each part, with its hemisphere letter.
-                    array[0] = data.Latitude.ToString();
-                    array[1] = data.Longitude.ToString();
+                    // Xmp takes degrees, decimal minutes and the hemisphere letter, such as
+                    // "37,25.0896N", the form that translateInXmpData reads back.
+                    double[] lat = data.Latitude.DegreesMinutes;
+                    array[0] = Math.Abs((int)lat[0]) + "," + lat[1] + (data.Latitude.Direction ? "N" : "S");
+                    double[] lng = data.Longitude.DegreesMinutes;
+                    array[1] = Math.Abs((int)lng[0]) + "," + lng[1] + (data.Longitude.Direction ? "E" : "W");
                 }
             }
 

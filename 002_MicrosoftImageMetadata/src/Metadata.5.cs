@@ -120,7 +120,7 @@ namespace Microsoft.ImageMetadata
 						{
 							// root has changed value [index] from oldValue 
 							// to newValue
-							owner.internalRaiseEvent(ImageFileProxy.Event._EVENT_VALUE_CHANGED, index);
+							owner.internalRaiseEvent(ImageFileProxy.METADATA_VALUE, index);
 						}
 					}
 				}
@@ -219,7 +219,7 @@ namespace Microsoft.ImageMetadata
 				}
 				// Setting Valid raises the source-changed event every time, even when the value
 				// does not change.
-				owner.internalRaiseEvent(ImageFileProxy.Event._EVENT_SOURCE_CHANGED, null);
+				owner.internalRaiseEvent(ImageFileProxy.VALIDITY_CHANGE, null);
 			}
 		}
 

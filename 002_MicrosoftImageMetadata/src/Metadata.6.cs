@@ -128,14 +128,14 @@ namespace Microsoft.ImageMetadata
 			{
 				if (exception == null)
 				{
-					owner.internalRaiseEvent(ImageFileProxy.Event._EVENT_METADATA_LOADED, null);
+					owner.internalRaiseEvent(ImageFileProxy.METADATA_LOADED, null);
 				}
 				else
 				{
 					// for EM1 compatibility mode, we need to be telling the client whether or not
 					// the load failed, and if so, why.
 
-					owner.internalRaiseEvent(ImageFileProxy.Event._EVENT_METADATA_LOAD_ERROR, imageLoadError);
+					owner.internalRaiseEvent(ImageFileProxy.IMAGE_ERROR, imageLoadError);
 					// With error codes on, the failure is stored rather than thrown; the indexer
 					// then returns null while Valid is false.
 					if (UseErrorCodes)

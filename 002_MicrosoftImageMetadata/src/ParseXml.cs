@@ -1872,6 +1872,14 @@ namespace Microsoft.ImageMetadata
     /// </summary>
     internal class Policies : Group
     {
+        // Names under which MetadataPolicy reads the DataReadWriteAttributes values.
+        internal const int READONLY = DataReadWriteAttributes.never;
+        internal const int PAY_FORWARD = DataReadWriteAttributes.policyOnly;
+        internal const int NOT_NULL = DataReadWriteAttributes.previousOnly;
+        internal const int IGNORE_IF_NULL = DataReadWriteAttributes.always;
+        internal const int OVERWRITE_IF_NULL = DataReadWriteAttributes.delete;
+        internal const int SPECIAL_32 = DataReadWriteAttributes.immediate;
+
         /// <summary>
         /// The cast holds because only Policy objects are added to this list.
         /// </summary>

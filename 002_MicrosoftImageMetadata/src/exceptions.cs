@@ -112,6 +112,10 @@ namespace Microsoft.ImageMetadata
 		public InvalidMetadataDataFormatException(string reason) : base(reason) {
 		}
 	}
+	public class AppFailureException : ImageMetadataException {
+		public AppFailureException(string reason) : base(reason) {
+		}
+	}
 	public class WritingReadOnlyMetadataException : ImageMetadataException {
 		public WritingReadOnlyMetadataException(string reason)
 			: base(reason) {
