@@ -72,7 +72,7 @@ namespace Microsoft.PhotoToolboxFoundation
         /// <summary>
         /// Binding the task to this manager lets it reach back when work arrives.
         /// </summary>
-        public virtual void addTask(DispatchTask task, DispatchTaskPriority priority)
+        public virtual void addTask(DispatchTask task, DispatchTaskPriority priority = DispatchTaskPriority.Normal)
         {
             tasks[(int)priority].Add(task);
             task.Manager = this;

@@ -62,6 +62,25 @@ namespace Microsoft.PhotoToolboxFoundation
         }
         
         /// <summary>
+        /// Puts the value on top; a value already listed moves up, an empty one is not kept, and
+        /// the oldest entries drop off past MruListSize.
+        /// </summary>
+        public void push(T value)
+        {
+            T kept = empty(value);
+            if (System.Collections.Generic.EqualityComparer<T>.Default.Equals(kept, default(T)))
+            {
+                return;
+            }
+            this.stack.Remove(kept);
+            this.stack.Insert(0, kept);
+            while (this.stack.Count > MruListSize)
+            {
+                this.stack.RemoveAt(this.stack.Count - 1);
+            }
+        }
+
+        /// <summary>
         /// This represents the notion of empty for any type of T, e.g. 
         /// for a string it might be null.Length||"".Length
         /// for an array of bytes, T might be null - or Key not present

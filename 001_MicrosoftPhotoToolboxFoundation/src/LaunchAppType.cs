@@ -1,0 +1,10 @@
+namespace Microsoft.PhotoToolboxFoundation
+{
+    /// <summary>
+    /// What LaunchExternalApp.launchProcess starts.
+    /// </summary>
+    public enum LaunchAppType
+    {
+        InternetLink
+    }
+}
