@@ -72,10 +72,18 @@ namespace Microsoft.PhotoToolboxFoundation
         /// <summary>
         /// Binding the task to this manager lets it reach back when work arrives.
         /// </summary>
-        public virtual void addTask(DispatchTask task, DispatchTaskPriority priority = DispatchTaskPriority.Normal)
+        public virtual void addTask(DispatchTask task, DispatchTaskPriority priority)
         {
             tasks[(int)priority].Add(task);
             task.Manager = this;
+        }
+
+        /// <summary>
+        /// Adds the task in the Normal band.
+        /// </summary>
+        public void addTask(DispatchTask task)
+        {
+            addTask(task, DispatchTaskPriority.Normal);
         }
 
         /// <summary>

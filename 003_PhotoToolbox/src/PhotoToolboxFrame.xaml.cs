@@ -222,7 +222,7 @@ namespace PhotoToolbox
                 // A data pane saved in the user settings wins. The machine default is read only
                 // when the settings hold none.
                 string initialDataPane = userSettings.CurrentDataPane;
-                if (String.IsNullOrEmpty(initialDataPane))
+                if (String.IsNullOrEmpty(initialDataPane) && deeper != null)
                 {
                     string chosenInitial = (string)deeper.GetValue("DataActivePane", String.Empty);
                     if (!String.IsNullOrEmpty(chosenInitial))
