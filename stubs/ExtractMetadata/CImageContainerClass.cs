@@ -5,11 +5,12 @@ namespace ExtractMetadata
     public class CImageContainerClass
     {
         /// <summary>
-        /// Pairs of a codec name and its comma-separated extensions.
+        /// Pairs of a codec name and its comma-separated extensions. PNG, GIF and BMP are image
+        /// types too, though they hold no metadata that the policy reads.
         /// </summary>
         public object EnumerateCodecs()
         {
-            return new string[] { "JPEG", ".jpg,.jpeg,.jpe,.jfif", "TIFF", ".tif,.tiff" };
+            return new string[] { "JPEG", ".jpg,.jpeg,.jpe,.jfif", "TIFF", ".tif,.tiff", "PNG", ".png", "GIF", ".gif", "BMP", ".bmp" };
         }
     }
 }
