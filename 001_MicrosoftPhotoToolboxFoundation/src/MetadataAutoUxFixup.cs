@@ -483,8 +483,8 @@ namespace Microsoft.PhotoToolboxFoundation
             if (images != null)
             {
                 // With several images, saving the multiple-values marker would overwrite each
-                // image's own value, so the save is skipped. Dates are excluded from this check.
-                if (images.Count > 1 && controlTypeIdx != TYPE_DATEPICKER)
+                // image's own value, so the save is skipped. For dates the marker is DateTime.MinValue.
+                if (images.Count > 1)
                 {
                     if (controlTypeIdx == TYPE_RATING)
                     {
@@ -493,6 +493,13 @@ namespace Microsoft.PhotoToolboxFoundation
                         // remove stars on a per image basis, never in an import applying against 
                         // an image group
                         if (((int)value) == 0)
+                        {
+                            return;
+                        }
+                    }
+                    else if (controlTypeIdx == TYPE_DATEPICKER)
+                    {
+                        if (DateTime.MinValue.Equals(value))
                         {
                             return;
                         }
