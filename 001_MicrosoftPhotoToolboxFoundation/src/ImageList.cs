@@ -369,8 +369,8 @@ namespace Microsoft.PhotoToolboxFoundation
                 {
                     taskMaster.removeItem(naughty[i]);
 
-                    // Only the first five names are listed. With exactly five files the "and
-                    // others" text is still added, for example 5 names plus "and others".
+                    // Only the first five names are listed; "and others" follows only when there
+                    // are more than five.
                     if (i < 5)
                     {
                         str += naughty[i].ShortName;
@@ -381,7 +381,7 @@ namespace Microsoft.PhotoToolboxFoundation
                     }
                     badFiles.Add(new BadFileDescriptor(naughty[i], ifpeDesc));
                 }
-                if (naughty.Count >= 5)
+                if (naughty.Count > 5)
                 {
                     str += "and others. (See the Details panel for the complete list.)";
                 }
@@ -441,7 +441,7 @@ namespace Microsoft.PhotoToolboxFoundation
             // foreach would throw.
             foreach ( BadFileDescriptor bfd in badFiles )
             {
-                if ( bfd.File.Equals(img) )
+                if ( img.Equals(bfd.File) )
                 {
                     removees.Add(bfd);
                 }

@@ -474,9 +474,9 @@ namespace Microsoft.PhotoToolboxFoundation
 
             object value = UxValue;
 
-            // A 0 rating is never saved, for any number of images. This also makes the inner
-            // rating check below unreachable.
-            if (controlTypeIdx == TYPE_RATING && ((int)value) == 0)
+            // A 0 rating clears the stars of one rated image; an image without a rating has none
+            // to clear, so nothing is saved. Groups are handled below.
+            if (controlTypeIdx == TYPE_RATING && ((int)value) == 0 && images != null && images.Count == 1 && images[0].Data[metadataItemIdx] == null)
             {
                 return;
             }

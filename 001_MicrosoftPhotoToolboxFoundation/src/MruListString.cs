@@ -15,9 +15,8 @@ namespace Microsoft.PhotoToolboxFoundation
         /// <returns>String.IsNullorEmpty(value)?null:value</returns>
         public override string empty(string value)
         {
-            // value must not be null, since Trim is called on it directly. Whitespace-only input
-            // counts as empty and returns null.
-            value = value.Trim();
+            // Null and whitespace-only input count as empty and return null.
+            value = (value ?? string.Empty).Trim();
             if (value.Length == 0)
             {
                 return null;

@@ -163,6 +163,8 @@ namespace Microsoft.PhotoToolboxFoundation
                 theValues = newValues;
                 minValues = newMinValues;
                 maxValues = newMaxValues;
+                // The buttons' field must stay within the new count.
+                currentEditIndx = Math.Min(currentEditIndx, value - 1);
 
                 //build the appropriate number of edit boxes
                 this.editBox = new TextBox[value];
