@@ -69,9 +69,9 @@ namespace Microsoft.ImageMetadata
                 else
                 {
                     // Only the separator positions 4 and 7 are skipped, not checked. A string
-                    // shorter than 10 characters makes Substring throw rather than set success to
-                    // false.
-                    success = Int32.TryParse(stringDateTime.Substring(0, 4), out dtYear) &&
+                    // shorter than 10 characters sets success to false.
+                    success = (stringDateTime.Length >= 10) &&
+                                Int32.TryParse(stringDateTime.Substring(0, 4), out dtYear) &&
                                 Int32.TryParse(stringDateTime.Substring(5, 2), out dtMonth) &&
                                 Int32.TryParse(stringDateTime.Substring(8, 2), out dtDay);
 
@@ -109,8 +109,9 @@ namespace Microsoft.ImageMetadata
                         case 12:
                             success &= (dtDay < 32);
                             break;
-                        // February allows up to 29 days whatever the year. In a non-leap year, day
-                        // 29 makes the DateTime constructor throw.
+                        // February allows up to 29 days whatever the year. A date or time the
+                        // DateTime constructor refuses, such as day 29 in a non-leap year, goes to
+                        // the fallback below.
                         case 2:
                             success &= (dtDay < 30);
                             break;
@@ -130,7 +131,13 @@ namespace Microsoft.ImageMetadata
                 }
                 if (success)
                 {
-                    return new DateTime(dtYear, dtMonth, dtDay, hour, min, sec);
+                    try
+                    {
+                        return new DateTime(dtYear, dtMonth, dtDay, hour, min, sec);
+                    }
+                    catch (ArgumentOutOfRangeException)
+                    {
+                    }
                 }
             }
 

@@ -17,8 +17,8 @@ namespace Microsoft.ImageMetadata
 			// right now, it's hard wired in
 			// Note: This file is nested as a resource of this namespace specifically to
 			// obscure the default, and most used policy from "well known" knowledge.
-			Assembly a   =  Assembly.GetCallingAssembly();
-			// The resource is looked up in the calling assembly and must carry exactly this name.
+			Assembly a   =  typeof(DefaultMetadataPolicy).Assembly;
+			// The resource is looked up in this assembly and must carry exactly this name.
 			// A null stream reaches the parser unchecked.
 			System.IO.Stream s=a.GetManifestResourceStream("Microsoft.ImageMetadata.policy.xml");
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Microsoft.ImageMetadata
 {
@@ -80,9 +81,8 @@ namespace Microsoft.ImageMetadata
         /// <param name="dec"></param>
         private void initDecimalDegrees(int absMax, double dec)
         {
-            // The floor is checked, not the value, so with a maximum of 90 an input of 90.9
-            // passes.
-            if ((int)System.Math.Floor(System.Math.Abs(dec)) > absMax)
+            // The value itself is checked, so with a maximum of 90 an input of 90.9 is refused.
+            if (System.Math.Abs(dec) > absMax)
             {
                 // Degrees must be within the allowed maximum
                 throw new InvalidMetadataDataFormatException(
@@ -115,20 +115,20 @@ namespace Microsoft.ImageMetadata
             double d;
             // A plain number such as "-122.5" is read as signed decimal degrees before the
             // degrees-and-minutes form is tried.
-            if (double.TryParse(freeFormat, out d))
+            if (double.TryParse(freeFormat, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d))
             {
                 initDecimalDegrees(absMax, d);
                 return;
             }
             char[] delim = { ',' };
             // The other accepted form is "deg,minutesDIR", for example "37,25.0896N"; it must
-            // contain exactly one comma.
+            // contain exactly one comma and something after it.
             string[] comps = freeFormat.Split(delim);
             if (comps == null)
             {
                 throw new ParseMetadataException("Invalid direction data: " + freeFormat);
             }
-            else if (comps.Length != 2)
+            else if (comps.Length != 2 || comps[1].Trim().Length == 0)
             {
                 throw new ParseMetadataException("Invalid direction data: " + freeFormat);
             }
@@ -141,15 +141,14 @@ namespace Microsoft.ImageMetadata
 
             // second one better be a double
             comps[1] = comps[1].Trim();
-            // The last character is taken as the hemisphere letter; an empty minutes part makes
-            // this index -1 and throws.
+            // The last character is taken as the hemisphere letter.
             int index = comps[1].Length - 1;
             char dir = comps[1][index];
             // The minutes text is the remainder after the letter, so "25.0896N" becomes "25.0896".
             comps[1] = comps[1].Substring(0, index);
             comps[0] = comps[0].Trim();
             comps[1] = comps[1].Trim();
-            if (!double.TryParse(comps[1], out d))
+            if (!double.TryParse(comps[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out d))
             {
                 throw new ParseMetadataException("Invalid direction data: " + freeFormat);
             }
@@ -381,7 +380,7 @@ namespace Microsoft.ImageMetadata
                     return false;
                 }
                 // check for tenth of minute
-                if ((other[1] - issued[1]) > DirectionData.epsilon)
+                if (System.Math.Abs(other[1] - issued[1]) > DirectionData.epsilon)
                 {
                     return false;
                 }
@@ -393,13 +392,11 @@ namespace Microsoft.ImageMetadata
 
         public override int GetHashCode()
         {
-            // Hashes the stored parts exactly, while Equals allows tolerance; values that Equals
-            // treats as equal can hash differently.
+            // Only the parts that Equals compares exactly are hashed, so values that Equals treats
+            // as equal within its tolerance hash alike.
             int working = 0;
             working ^= direction.GetHashCode();
             working ^= degrees.GetHashCode();
-            working ^= minutes.GetHashCode();
-            working ^= seconds.GetHashCode();
             return working;
         }
         #endregion
@@ -506,7 +503,7 @@ namespace Microsoft.ImageMetadata
                         // minutes.
                         string minSec = workString.Substring(2, index2 - 2);
                         degrees = int.Parse(workString.Substring(0, 2));
-                        seconds = double.Parse(minSec);
+                        seconds = double.Parse(minSec, CultureInfo.InvariantCulture);
                     }
                     catch (ArgumentOutOfRangeException)
                     {
@@ -551,7 +548,7 @@ namespace Microsoft.ImageMetadata
                         // "12251.2419W" gives 122 degrees and 51.2419 minutes.
                         string minSec = workString.Substring(3, index2 - 3);
                         degrees = int.Parse(workString.Substring(0, 3));
-                        seconds = double.Parse(minSec);
+                        seconds = double.Parse(minSec, CultureInfo.InvariantCulture);
                     }
                     catch (ArgumentOutOfRangeException)
                     {
@@ -569,7 +566,7 @@ namespace Microsoft.ImageMetadata
                 try
                 {
                     // Any other text must be a plain signed decimal number.
-                    decNum = double.Parse(workString);
+                    decNum = double.Parse(workString, CultureInfo.InvariantCulture);
                 }
                 catch (FormatException)
                 {

@@ -253,9 +253,13 @@ namespace Microsoft.ImageMetadata
         /// <returns></returns>
         public override int GetHashCode()
         {
-            // Hashing stays by reference while Equals compares members, so equal arrays can hash
-            // differently; do not use these as dictionary keys.
-            return base.GetHashCode();
+            // Hashes the members in order, as Equals compares them, so equal arrays hash alike.
+            int working = Length;
+            for (int i = 0; i < Length; i++)
+            {
+                working = working * 31 + (values[i] == null ? 0 : values[i].GetHashCode());
+            }
+            return working;
         }
         /// <summary>
         /// Override equals method
@@ -278,13 +282,13 @@ namespace Microsoft.ImageMetadata
                     // same length, compare each object one by one
                     if (values == null)
                     {
-                        // An unfilled array never equals another array, even an unfilled one.
-                        return false;
+                        // An unfilled array equals only itself.
+                        return ReferenceEquals(this, obj);
                     }
                     for (int i = 0; i < values.Length; i++)
                     {
-                        // Members are compared in order; a null member in this array throws here.
-                        if (!values[i].Equals(((ExtendedValueArray)obj)[i]))
+                        // Members are compared in order; null members equal only null members.
+                        if (!object.Equals(values[i], ((ExtendedValueArray)obj)[i]))
                         {
                             return false;
                         }

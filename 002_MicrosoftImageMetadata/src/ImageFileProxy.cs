@@ -159,9 +159,8 @@ namespace Microsoft.ImageMetadata
 			policy = pol == null ? MetadataPolicyManager.DefaultPolicy : pol;
 		}
 		public ImageFileProxy() {
-			// A null file name makes the FileInfo constructor throw, so this constructor cannot
-			// succeed.
-			init(null, null);
+			// No file yet; the default policy, as for a null policy.
+			policy = MetadataPolicyManager.DefaultPolicy;
 		}
 		public ImageFileProxy(string f) {
 			init(f, null);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Microsoft.ImageMetadata
 {
@@ -133,11 +134,11 @@ namespace Microsoft.ImageMetadata
                 else
                 {
                     // Xmp takes degrees, decimal minutes and the hemisphere letter, such as
-                    // "37,25.0896N", the form that translateInXmpData reads back.
+                    // "37,25.0896N" in any culture, the form that translateInXmpData reads back.
                     double[] lat = data.Latitude.DegreesMinutes;
-                    array[0] = Math.Abs((int)lat[0]) + "," + lat[1] + (data.Latitude.Direction ? "N" : "S");
+                    array[0] = Math.Abs((int)lat[0]) + "," + lat[1].ToString(CultureInfo.InvariantCulture) + (data.Latitude.Direction ? "N" : "S");
                     double[] lng = data.Longitude.DegreesMinutes;
-                    array[1] = Math.Abs((int)lng[0]) + "," + lng[1] + (data.Longitude.Direction ? "E" : "W");
+                    array[1] = Math.Abs((int)lng[0]) + "," + lng[1].ToString(CultureInfo.InvariantCulture) + (data.Longitude.Direction ? "E" : "W");
                 }
             }
 

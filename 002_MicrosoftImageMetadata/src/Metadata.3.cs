@@ -140,6 +140,7 @@ namespace Microsoft.ImageMetadata
 
 			BinaryWriter binaryWriter = null;
 			BinaryReader binaryReader = null;
+			FileInfo theFileToBeModified = null;
 
 			try
 			{
@@ -153,10 +154,11 @@ namespace Microsoft.ImageMetadata
 				UInt32 loops = bytesLeftToRead / bufferSize;
 				bytesLeftToRead %= bufferSize;
 
-				FileInfo theFileToBeModified = new FileInfo(owner.Name);
+				theFileToBeModified = new FileInfo(owner.Name);
 				String tmpFilename = getTempFilename();
 				// The original is renamed first and a new file is created under its name; the
-				// temporary copy is deleted only once the copy has finished.
+				// temporary copy is deleted only once the copy has finished, and put back if it
+				// has not.
 				theFileToBeModified.MoveTo(tmpFilename);
 				binaryWriter = new BinaryWriter(File.Create(owner.Name));
 				binaryReader = new BinaryReader(File.OpenRead(tmpFilename));
@@ -190,6 +192,11 @@ namespace Microsoft.ImageMetadata
 
 			if (binaryWriter != null) binaryWriter.Close();
 			if (binaryReader != null) binaryReader.Close();
+			if (!okFlag && theFileToBeModified != null && theFileToBeModified.FullName != owner.Name)
+			{
+				File.Delete(owner.Name);
+				theFileToBeModified.MoveTo(owner.Name);
+			}
 
 			return okFlag;
 		}
@@ -232,7 +239,7 @@ namespace Microsoft.ImageMetadata
 						int eek = Int32.Parse(tagNumber);
 						if (onlyXmpIptc == false || tagData[eek].iptcXmp == true)
 						{
-							newValues.SetValue((System.Object)oldValues[tagData[eek].tag], i);
+							newValues.SetValue((System.Object)oldValues[eek], i);
 							// Tags with write flags 2 or 4 take the value but are not marked
 							// dirty.
 							if (tag.WriteFlags != 2 && tag.WriteFlags != 4)
@@ -370,9 +377,9 @@ namespace Microsoft.ImageMetadata
 							returnValues = loadOldWay(out tempDirty, false, owner.Name);
 							if (returnValues != null)
 							{
-								// Its result is ignored; replacedFile is set either way.
-								doMagicCr2FileReplace(trueIndex1, true);
-								replacedFile = true;
+								// A failed rewrite leaves the original in place and the regular
+								// read follows.
+								replacedFile = doMagicCr2FileReplace(trueIndex1, true);
 							}
 						}
 					}

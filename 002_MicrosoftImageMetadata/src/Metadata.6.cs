@@ -37,8 +37,8 @@ namespace Microsoft.ImageMetadata
 			ExtractMetadata.CImageMetadataClass metadataCom = policy.ComClass;
 
 			// The shared COM object is locked before this instance, so concurrent loads through
-			// one policy run one at a time.
-			lock (metadataCom)
+			// one policy run one at a time; without one, the instance alone is locked.
+			lock ((object)metadataCom ?? this)
 			{
 
 				//only do this the first time through

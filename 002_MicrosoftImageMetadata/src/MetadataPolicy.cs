@@ -69,7 +69,7 @@ namespace Microsoft.ImageMetadata
 		{
 			// Stays -1 when the policy has no application name tag, and then getReadyForWrite
 			// stamps nothing.
-			idxSoftware = getTagIndex("System_ApplicationName");
+			idxSoftware = (tags == null) ? -1 : getTagIndex("System_ApplicationName");
 		}
 
 		internal
@@ -251,9 +251,11 @@ namespace Microsoft.ImageMetadata
 			{
 				if (extract == null)
 				{
-                    extract = new ExtractMetadata.CImageMetadataClass();
-					if (!updateComLayer(extract))
+					// Kept only once configured, so a failed push fails again on the next use.
+					ExtractMetadata.CImageMetadataClass created = new ExtractMetadata.CImageMetadataClass();
+					if (!updateComLayer(created))
 						throw new Exception("Illegal Policy XML");
+					extract = created;
 				}
 
 				return extract;
@@ -311,7 +313,8 @@ namespace Microsoft.ImageMetadata
 				Policy p = (Policy)getTag(i);
 				int[] fixup = p.Fixup;
 				int j;
-				for (j = 0; j < fixup.Length; j++)
+				// A policy without file references adds nothing.
+				for (j = 0; fixup != null && j < fixup.Length; j++)
 				{
 					int[] tmp;
 					if (!payForwardIndexList.ContainsKey(fixup[j]))
@@ -429,7 +432,9 @@ namespace Microsoft.ImageMetadata
 				return false;
 			}
 			values[index] = newValue;
-			dirty[index] = true;
+			// A null dirty array copies the value without marking it for writing.
+			if (dirty != null)
+				dirty[index] = true;
 			return true;
 		}
 
@@ -450,7 +455,7 @@ namespace Microsoft.ImageMetadata
 				// was there a "not null" flag, but there was also a null value?
 				// and it wasn't from inside a policy, since then it would be
 				// "ignore if null"
-				if ((flag == Policies.NOT_NULL) && (values[index] == null))
+				if ((flag == Policies.NOT_NULL) && (value == null))
 				{
 					// Inside a policy a refused write is skipped silently, so the other references
 					// still get written.
@@ -470,7 +475,7 @@ namespace Microsoft.ImageMetadata
 				int policyIndex = index - RawTagCount;
 				Policy p = policies[policyIndex];
 				int [] fixup = p.Fixup;
-				bool gotWrite = true;
+				bool gotWrite = false;
 
 				// we can't "write" to a policy tag that doesn't have file
 				// references.  This error condition probably indicates that
@@ -505,7 +510,7 @@ namespace Microsoft.ImageMetadata
 
 					int idxTranslator = policies[index - RawTagCount].DataTranslatorIdx;
 					if (idxTranslator == -1)
-						throw new InvalidMetadataTranslationClassException(translators[idxTranslator].Name,translators[idxTranslator].NameSpace);
+						throw new InvalidMetadataTranslationClassException("No translator for " + p.Name);
 
 					// get the translator type info
 					Type ttype = translators[idxTranslator].TranslatorType;
@@ -560,14 +565,14 @@ namespace Microsoft.ImageMetadata
 							// if it's always write even if it's null, do that.
 
 						case (Policies.OVERWRITE_IF_NULL):
-							// Always writes null here, not the new value.
-							if(writeValue(idx,values,dirty, null,true))
+							// Writes the new value even when it is null.
+							if(writeValue(idx,values,dirty,newValue[idx2],true))
 								gotWrite = true;
 							break;
 					}
 				}
-				// The policy's own cached value is updated only if it differs, and that decides
-				// the result.
+				// The policy's own cached value is updated only when a reference was written and
+				// the value differs, and that decides the result.
 				if (gotWrite)
 					gotWrite &= writeDifferentValueOnly(convertData(value,index),index,values,dirty);
 				return (gotWrite);
@@ -948,8 +953,8 @@ namespace Microsoft.ImageMetadata
 										int flag = jj.readFlags(i);
 										if (flag == Policies.SPECIAL_32)
 										{
-											// Passes null for dirty, so this copy relies on the
-											// value being equal or the write being refused.
+											// Passes null for dirty, so the copy is not marked for
+											// writing.
 											writeValue(fixup[i],values,null,values[idx],true);
 										}
 									}
@@ -958,6 +963,9 @@ namespace Microsoft.ImageMetadata
 							}
 							case (PolicyVerb.Combine):
 							{
+								// A policy without file references keeps no value.
+								if (fixup == null)
+									break;
 								// acquire the translator for this policy...
 								object[] newValues = new object[fixup.Length];
 								// The referenced raw values go to the policy translator in fixup

@@ -923,6 +923,16 @@ namespace Microsoft.ImageMetadata
         private bool validate()
         {
             int i;
+            // Without a Types or Translators section the lists start empty, so intrinsic types
+            // still resolve and unknown names are refused below.
+            if (this.types == null)
+            {
+                this.types = new DataTypes();
+            }
+            if (this.translators == null)
+            {
+                this.translators = new DataTranslators();
+            }
             // fix-up the index for the tag datatype & translator 
             for (i = 0; i < this.tags.Count; i++)
             {
@@ -1059,8 +1069,14 @@ namespace Microsoft.ImageMetadata
                 // With no resolver, DTDs and external entities named in the file are not fetched
                 // while loading.
                 reader.XmlResolver = null;
-                xmlDoc.Load(reader);
-                reader.Close();
+                try
+                {
+                    xmlDoc.Load(reader);
+                }
+                finally
+                {
+                    reader.Close();
+                }
             }
             else if (this.stream != null)
             {
@@ -1088,9 +1104,9 @@ namespace Microsoft.ImageMetadata
                 return null;
             }
             MetadataPolicy metadataPolicy = new MetadataPolicy(this.tags, this.policies);
-            // Each list is handed over as built. An empty Types or Translators section leaves its
-            // list null, and a source generator exists only if a SourceGeneration class element
-            // was seen.
+            // Each list is handed over as built; validate made the Types and Translators lists
+            // when their sections were empty. A source generator exists only if a
+            // SourceGeneration class element was seen.
             DebugEx.Assert(metadataPolicy != null, "Can not create new MetadataPOlicy element.");
             metadataPolicy.SourceFiles = this.sourceGenerator;
             metadataPolicy.MimeList = this.mimes;
@@ -1829,10 +1845,10 @@ namespace Microsoft.ImageMetadata
             // this is intrinsic
             String namesp = string.Empty;
             // A name not declared in the Types section is accepted when the runtime can resolve
-            // it. The name is then registered here with a "System" namespace, so later lookups
-            // find it through base.find.
+            // it, a short name such as Int32 within the "System" namespace. The name is then
+            // registered here, so later lookups find it through base.find.
             Type t = Type.GetType(name);
-            if (t != null)
+            if (t == null)
             {
                 namesp = "System";
                 t = Type.GetType(namesp + "." + name);

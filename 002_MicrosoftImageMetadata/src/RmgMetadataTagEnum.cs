@@ -150,7 +150,7 @@ enum RmgMetadataTagEnum {
   Exif_GPSInfoIFDPointer = 100389,
   Exif_ISOSpeedRating = 100391,
   Exif_SpectralSensitivity = 100388,
-  Exif_OECF = 100393,
+  Exif_OECF = 100392,
   Exif_ExifVersion = 102400,
   Exif_DateTimeOriginal = 102403,
   Exif_DateTimeDigitized = 102404,

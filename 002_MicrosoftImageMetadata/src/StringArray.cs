@@ -238,7 +238,7 @@ namespace Microsoft.ImageMetadata
 
         public override int GetHashCode()
         {
-            // Hashing stays by reference even though Equals compares content.
+            // The members are hashed in order, as the array comparison compares them.
             return base.GetHashCode();
         }
 

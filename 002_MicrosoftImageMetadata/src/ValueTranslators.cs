@@ -57,11 +57,11 @@ namespace Microsoft.ImageMetadata
         }
 
         /// <summary>
-        /// The hash comes from the base type, not from val, so equal values need not share a hash.
+        /// The hash comes from val, as Equals does, so equal values share a hash.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return val.GetHashCode();
         }
 
         public override bool Equals(object obj)
@@ -90,9 +90,10 @@ namespace Microsoft.ImageMetadata
             {
                 return null;
             }
-            // Do nothing if obj is a Rational or subclass
+            // A Rational or subclass is returned itself, its value copied into this one
             if (ExtendedValue.derived(obj.GetType(), typeof(Rational)))
             {
+                this.val = ((Rational)obj).val;
                 return obj;
             }
 
@@ -127,8 +128,13 @@ namespace Microsoft.ImageMetadata
                 else
                 {
                     // It must be a double, so parse it
-                    double dblValue = double.Parse(wholeString);
-                    // A plain number is stored as the raw packed long, not as number/1. For
+                    double dblValue = double.Parse(wholeString, System.Globalization.CultureInfo.InvariantCulture);
+                    // A fraction is taken as a double, over 100000.
+                    if (dblValue != Math.Floor(dblValue))
+                    {
+                        return this.translateIn(dblValue, tag);
+                    }
+                    // A whole number is stored as the raw packed long, not as number/1. For
                     // example, "5" gives numerator 5 and denominator 0, and asDouble then treats
                     // that denominator as 1.
                     wholeValue = Convert.ToInt64(dblValue);
@@ -176,7 +182,7 @@ namespace Microsoft.ImageMetadata
             }
 
             Int64 numerator = (uint)value;
-            Int64 ret = (((Int64)numerator) << 32) | resolution;
+            Int64 ret = numerator | (((Int64)resolution) << 32);
             return ret;
         }
         protected override double asDouble
@@ -212,7 +218,7 @@ namespace Microsoft.ImageMetadata
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return val.GetHashCode();
         }
 
         public override bool Equals(object obj)
@@ -245,9 +251,10 @@ namespace Microsoft.ImageMetadata
             {
                 return null;
             }
-            // Do nothing if obj is a Rational or subclass
+            // A URational or subclass is returned itself, its value copied into this one
             if (ExtendedValue.derived(obj.GetType(), typeof(URational)))
             {
+                this.val = ((URational)obj).val;
                 return obj;
             }
 
@@ -280,16 +287,21 @@ namespace Microsoft.ImageMetadata
                 else
                 {
                     // It must be a double, so parse it
-                    double dblValue = double.Parse(wholeString);
+                    double dblValue = double.Parse(wholeString, System.Globalization.CultureInfo.InvariantCulture);
+                    // A fraction is taken as a double, over 100000.
+                    if (dblValue != Math.Floor(dblValue))
+                    {
+                        return this.translateIn(dblValue, tag);
+                    }
                     wholeValue = Convert.ToUInt64(dblValue);
                 }
                 this.val = wholeValue;
             }
             else if (obj is double)
             {
-                // A double keeps only its rounded whole part, over a denominator of 1. For
-                // example, 2.7 gives 3/1.
-                this.val = ((ulong)(Convert.ToUInt64((double)obj) & 0xFFFFFFFF)) | 0x100000000;
+                // A double is taken over a denominator of 100000, as in Rational. For example, 2.7
+                // gives 270000/100000.
+                this.val = (Convert.ToUInt64((double)obj * 100000) & 0xFFFFFFFF) | ((ulong)100000 << 32);
             }
             else
             {
@@ -321,7 +333,7 @@ namespace Microsoft.ImageMetadata
             }
 
             UInt64 numerator = (uint)value;
-            UInt64 ret = (numerator << 32) | resolution;
+            UInt64 ret = numerator | (((UInt64)resolution) << 32);
             return ret;
         }
 
@@ -334,10 +346,14 @@ namespace Microsoft.ImageMetadata
         {
             get
             {
-                // The low half is the numerator and the high half the denominator. There is no
-                // zero guard here, so a zero denominator yields infinity or NaN.
+                // The low half is the numerator and the high half the denominator. A zero
+                // denominator is read as 1, as in Rational.
                 double modifier = (double)(this.val & 0xFFFFFFFF);
                 double modifyee = (double)(this.val >> 32);
+                if (modifyee == 0)
+                {
+                    modifyee = 1;
+                }
 
                 return modifier / modifyee;
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Microsoft.ImageMetadata;
 using TagLib.IFD;
@@ -14,7 +15,7 @@ namespace ImageMetadata.Tests
     {
         private static readonly MetadataPolicy policy = MetadataPolicyManager.DefaultPolicy;
 
-        private static string copyOf(string name)
+        internal static string copyOf(string name)
         {
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + Path.GetExtension(name));
             File.Copy(Path.Combine(AppContext.BaseDirectory, "data", name), file);
@@ -103,6 +104,62 @@ namespace ImageMetadata.Tests
             again.Data[policy.getTagIndex("Xmp_PS_City")] = null;
             again.commit();
             Assert.Null(value(new ImageFileProxy(file, policy), "Xmp_PS_City"));
+        }
+
+        [Fact]
+        public void LocationTextIsReadAndWrittenAlikeInAnyCulture()
+        {
+            CultureInfo before = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                string file = copyOf("tiny.jpg");
+                ImageFileProxy proxy = new ImageFileProxy(file, policy);
+                proxy.Data[policy.getTagIndex("LatLong")] = new LatLongDatum("45.7525", "-4.85");
+                proxy.commit();
+                Assert.Equal(new LatLongDatum(45.7525, -4.85), value(new ImageFileProxy(file, policy), "Xmp_LatLong"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = before;
+            }
+        }
+
+        [Fact]
+        public void TagWrittenOnlyWithAValueTakesAValueAndRefusesNull()
+        {
+            MetadataPolicy strict = PolicyTests.policyOf(PolicyTests.tagOf("Who", 315, " Write=\"previousData\""), "", "");
+            ImageFileProxy proxy = new ImageFileProxy(copyOf("tiny.jpg"), strict);
+            int who = strict.getTagIndex("Who");
+            proxy.Data[who] = "Ann";
+            Assert.True(proxy.Data.Dirty(who));
+            Assert.Throws<WritingReadOnlyMetadataException>(() => proxy.Data[who] = null);
+        }
+
+        [Fact]
+        public void ImmediateReferenceTakesThePolicyValueWithoutBeingMarked()
+        {
+            MetadataPolicy immediate = PolicyTests.policyOf(PolicyTests.tagOf("First", 270) + PolicyTests.tagOf("Second", 315),
+                "<Policy Name=\"P\"><Tag Name=\"First\" /><Tag Name=\"Second\" Read=\"immediate\" /></Policy>", "");
+            string file = copyOf("tiny.jpg");
+            using (TagLib.Image.File image = (TagLib.Image.File)TagLib.File.Create(file))
+            {
+                IFDTag ifd = (IFDTag)image.GetTag(TagLib.TagTypes.TiffIFD, true);
+                ifd.Structure.SetEntry(0, new StringIFDEntry(270, "a"));
+                ifd.Structure.SetEntry(0, new StringIFDEntry(315, "b"));
+                image.Save();
+            }
+            ImageFileProxy proxy = new ImageFileProxy(file, immediate);
+            Assert.Equal("a", proxy.Data[immediate.getTagIndex("P")]);
+            Assert.Equal("a", proxy.Data[immediate.getTagIndex("Second")]);
+            Assert.False(proxy.Data.Dirty());
+        }
+
+        [Fact]
+        public void ProxyAndPolicyMadeEmptyHoldNothing()
+        {
+            Assert.False(new ImageFileProxy().Loaded);
+            Assert.Equal(0, new MetadataPolicy().TagCount);
         }
 
         [Fact]

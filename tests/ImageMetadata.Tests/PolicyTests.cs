@@ -27,6 +27,49 @@ namespace ImageMetadata.Tests
             Assert.Equal(policy.RawTagCount, policy.ComClass.GetTagCount());
         }
 
+        /// <summary>
+        /// A policy of one JPEG type with the given tags, policies and types sections.
+        /// </summary>
+        internal static MetadataPolicy policyOf(string tags, string policies, string types, string imageTypes = "")
+        {
+            string xml = "<MetadataPolicy DefaultObject=\"rawValue\" PhotoInfoCompat=\"no\">" +
+                "<ImageTypes><ImageType Mime=\"image/jpeg\" Guid=\"{19e4a5aa-5662-4fc5-a0c0-1758028e1057}\" Default=\"true\" />" + imageTypes + "</ImageTypes>" +
+                "<Tags>" + tags + "</Tags><Policies>" + policies + "</Policies>" + types + "</MetadataPolicy>";
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, xml);
+            return new MetadataPolicyManager().loadPolicy(file);
+        }
+
+        internal static string tagOf(string name, int number, string attributes = "", string varType = "VT_LPSTR")
+        {
+            return "<Tag Name=\"" + name + "\"" + attributes + "><File Type=\"image/jpeg\" Path=\"/app1/ifd/{ushort=" + number +
+                "}\"><VarType Name=\"" + varType + "\" /></File></Tag>";
+        }
+
+        [Theory]
+        [InlineData("<Types><Type Name=\"Int64\" /></Types>")]
+        [InlineData("")]
+        public void UndeclaredIntrinsicTypeIsResolved(string types)
+        {
+            MetadataPolicy policy = policyOf(tagOf("Stars", 18246, " DataType=\"Int32\"", "VT_UI2"), "", types);
+            string file = MetadataTests.copyOf("tiny.jpg");
+            using (TagLib.Image.File image = (TagLib.Image.File)TagLib.File.Create(file))
+            {
+                ((TagLib.IFD.IFDTag)image.GetTag(TagLib.TagTypes.TiffIFD, true)).Structure.SetEntry(0, new TagLib.IFD.Entries.ShortIFDEntry(18246, 4));
+                image.Save();
+            }
+            Assert.Equal(4, new ImageFileProxy(file, policy).Data[policy.getTagIndex("Stars")]);
+        }
+
+        [Fact]
+        public void PolicyThatCannotConfigureTheReaderFailsEveryTime()
+        {
+            MetadataPolicy policy = policyOf(tagOf("T", 270), "", "",
+                "<ImageType Mime=\"image/x\" Guid=\"{00000000-0000-0000-0000-000000000001}\" AliasTo=\"image/none\" />");
+            Assert.Throws<System.Exception>(() => policy.ComClass);
+            Assert.Throws<System.Exception>(() => policy.ComClass);
+        }
+
         [Theory]
         [InlineData("<Policy Name=\"P\"><Tag Name=\"NoSuchTag\" /></Policy>", "")]
         [InlineData("<Policy Name=\"P\" Translator=\"NoSuchTranslator\"><Tag Name=\"T\" /></Policy>", "")]
