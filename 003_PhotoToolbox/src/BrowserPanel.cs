@@ -151,12 +151,12 @@ namespace PhotoToolbox {
 
         private bool changeBrowser (BrowserItem browser)
         {
-            // currentBrowser is only reassigned when the selection actually moves. The method
-            // reports success even when the tab was already selected.
+            // The tab is selected only when it is not already, for example the first tab, which
+            // the tab control selects when it is added; either way it becomes the current browser.
             if (browseTabControl.SelectedItem != browser.tab) {
                 browseTabControl.SelectedItem = browser.tab;
-                currentBrowser = browser;
             }
+            currentBrowser = browser;
 
             return (true);
         }

@@ -167,8 +167,8 @@ namespace PhotoToolbox {
             //
             TreeViewItem defaultTvi = findNode(Root, defaultDataPaneName);
 
-            // findNode matches display text depth-first from Root, so it returns the first node
-            // with that text, which may be an intermediate node rather than the pane's leaf.
+            // findNode matches display text depth-first from Root, so it returns the first pane
+            // node with that text.
             if ((defaultTvi == null) && (panes.Count > 0)) {
                 defaultTvi = findNode (Root, panes[0].VisualName);
             }
@@ -223,8 +223,9 @@ namespace PhotoToolbox {
         private TreeViewItem findNode (TreeViewItem tvi, string name)
         {
             // The Children.Count check keeps the index read from going out of range on headers
-            // without an image and text pair.
-            if (((StackPanel) tvi.Header).Children.Count == 2 && ((TextBlock) ((StackPanel) tvi.Header).Children[1]).Text.CompareTo(name) == 0) {
+            // without an image and text pair. Only a node that holds a pane matches, not the
+            // Tasks root or a category node.
+            if (tvi.Tag is IDataPane && ((StackPanel) tvi.Header).Children.Count == 2 && ((TextBlock) ((StackPanel) tvi.Header).Children[1]).Text.CompareTo(name) == 0) {
                 return tvi;
             }
 

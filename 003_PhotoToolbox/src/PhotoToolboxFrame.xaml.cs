@@ -475,9 +475,10 @@ namespace PhotoToolbox
             }
             catch (Exception)
             {
+                // Like a read-only image, a failed one stays dirty.
                 naughtySaveFiles.Add(image);
+                return;
             }
-            // Even when commit throws, the overlay is refreshed and the unit data is marked clean.
             image.onPropertyChanged("DirtyOverlay");
             image.unitDataCleanDirty();
         }

@@ -65,6 +65,10 @@ namespace PhotoToolbox
                 catch (IOException)
                 {
                 }
+                catch (InvalidOperationException)
+                {
+                    // A truncated or malformed file gives the values read so far.
+                }
                 finally
                 {
                     reader.Close();
