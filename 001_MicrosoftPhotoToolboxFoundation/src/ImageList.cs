@@ -67,15 +67,14 @@ namespace Microsoft.PhotoToolboxFoundation
          ".bmp",
 		};
 
-        // I am looking in the calling assembly for a resource file.
+        // I am looking in this assembly for a resource file.
 
         private IPhotoToolboxController controller;
 
         private void loadPolicy()
         {
-            // GetCallingAssembly is the assembly that called this method, which here is the
-            // constructor's own assembly.
-            Assembly caller = Assembly.GetCallingAssembly();
+            // The policy is a resource of this assembly, whichever method the JIT inlines.
+            Assembly caller = typeof(ImageList).Assembly;
             Stream myStream = caller.GetManifestResourceStream("Microsoft.PhotoToolboxFoundation.ToolboxPolicy.xml");
 
             MetadataPolicyManager mpm = new MetadataPolicyManager();
@@ -93,9 +92,8 @@ namespace Microsoft.PhotoToolboxFoundation
 
         public static BitmapSource loadImage(string imageName)
         {
-            // Resources are read from the assembly of whoever called loadImage, so a caller in
-            // another assembly needs the same GIF resources.
-            Assembly asm = Assembly.GetCallingAssembly();
+            // The GIF resources are read from this assembly, whoever calls loadImage.
+            Assembly asm = typeof(ImageList).Assembly;
             string resourceStreamName = "Microsoft.PhotoToolboxFoundation.GIF." + imageName + ".gif";
             Stream stream = asm.GetManifestResourceStream(resourceStreamName);
             BitmapImage bitmap = new BitmapImage();

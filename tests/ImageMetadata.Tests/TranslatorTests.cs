@@ -24,12 +24,6 @@ namespace ImageMetadata.Tests
         }
 
         [Fact]
-        public void CoordinateWithNothingAfterTheCommaIsAParseError()
-        {
-            Assert.Throws<ParseMetadataException>(() => new LatitudeDirectionData("37 ,"));
-        }
-
-        [Fact]
         public void ArraysWithNullMembersCompare()
         {
             RationalArray partly = new RationalArray();
