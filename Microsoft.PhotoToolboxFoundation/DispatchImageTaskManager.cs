@@ -107,11 +107,11 @@ namespace Microsoft.PhotoToolboxFoundation
         {
             base.performTask(task);
 
-            double done = (double)task.Count;
-            double total = (double)task.Total;
-            // Count is treated as the number of items left, so this gives the share done. For
-            // example, Count 3 of Total 12 gives 75. A Total of 0 would divide by zero.
-            double percent = ((total - done) / total) * 100.0;
+            double remaining = task.Count;
+            double total = task.Total;
+            // Count is the number of items left, so this gives the share done. For example,
+            // Count 3 of Total 12 gives 75. A Total of 0 would divide by zero.
+            double percent = ((total - remaining) / total) * 100.0;
 
             this.dialog.progressBar.Value = percent;
 

@@ -113,9 +113,9 @@ namespace Microsoft.PhotoToolboxFoundation
         public abstract void itemRemoved(object obj);
 
         #region PTS specific Code
-        protected Boolean abuserVisible = true;                     //if true, then this will show up in the progress bar user interface.
+        protected Boolean userVisible = true;                     //if true, then this will show up in the progress bar user interface.
 
-        public Boolean VisibleToTheUser { get { return abuserVisible; } set { abuserVisible = value; } }
+        public Boolean VisibleToTheUser { get { return userVisible; } set { userVisible = value; } }
         #endregion
     }
 }

@@ -74,8 +74,8 @@ namespace Microsoft.PhotoToolboxFoundation
         private void loadPolicy()
         {
             // The policy is a resource of this assembly, whichever method the JIT inlines.
-            Assembly caller = typeof(ImageList).Assembly;
-            Stream myStream = caller.GetManifestResourceStream("Microsoft.PhotoToolboxFoundation.ToolboxPolicy.xml");
+            Assembly assembly = typeof(ImageList).Assembly;
+            Stream myStream = assembly.GetManifestResourceStream("Microsoft.PhotoToolboxFoundation.ToolboxPolicy.xml");
 
             MetadataPolicyManager mpm = new MetadataPolicyManager();
             try
@@ -156,17 +156,16 @@ namespace Microsoft.PhotoToolboxFoundation
         /// </summary>
         public bool buildImageTypeList()
         {
-            ExtractMetadata.CImageContainerClass ContainerObj = new CImageContainerClass();
+            CImageContainerClass container = new CImageContainerClass();
             try
             {
-                object EnumerateCodecsResult = ContainerObj.EnumerateCodecs();
-                string[] airesult = EnumerateCodecsResult as string[];
-                for (int index = 0; index < airesult.Length; index += 2)
+                string[] codecs = container.EnumerateCodecs() as string[];
+                for (int index = 0; index < codecs.Length; index += 2)
                 {
-                    if (airesult[index + 1].Length > 0)
+                    if (codecs[index + 1].Length > 0)
                     {
                         char[] parms = { ',' };
-                        string[] extens = airesult[index + 1].Split(parms);
+                        string[] extens = codecs[index + 1].Split(parms);
                         foreach (string s in extens)
                         {
                             string lowcase = s.ToLower();

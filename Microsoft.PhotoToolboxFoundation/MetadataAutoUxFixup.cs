@@ -596,7 +596,7 @@ namespace Microsoft.PhotoToolboxFoundation
                     {
                         // Read-only images are skipped, and dirty is only set by images that were
                         // actually written.
-                        if (!((BareImageFileProxy)fileProxy).ReadOnly)
+                        if (!fileProxy.ReadOnly)
                         {
                             fileProxy.Data[metadataItemIdx] = value;
                             dirty |= fileProxy.Data.Dirty(metadataItemIdx);
@@ -939,7 +939,7 @@ namespace Microsoft.PhotoToolboxFoundation
         /// Compares every image's value with the first image's value. Null compared with null
         /// counts as equal. For example, values [null, null] are not mixed, while [null, "a"] are.
         /// </summary>
-        public static bool isMultipleValues(Collection<ToolboxImageFileProxy> images, int metdataIdx)
+        public static bool isMultipleValues(Collection<ToolboxImageFileProxy> images, int metadataIdx)
         {
             bool multipleValues = false;
 
@@ -948,11 +948,11 @@ namespace Microsoft.PhotoToolboxFoundation
                 return false;
             }
 
-            object previousValue = images[0].Data[metdataIdx];
+            object previousValue = images[0].Data[metadataIdx];
 
             for (int i = 1; i < images.Count; i++)
             {
-                object v = images[i].Data[metdataIdx];
+                object v = images[i].Data[metadataIdx];
 
                 if ((previousValue == null && v != null) || (previousValue != null && !previousValue.Equals(v)))
                 {
@@ -964,15 +964,15 @@ namespace Microsoft.PhotoToolboxFoundation
             return multipleValues;
         }
 
-        static public object oneOfMany(Collection<ToolboxImageFileProxy> images, bool standardMultipleMessage, int ctrlTypeIdx, int metdataIdx)
+        static public object oneOfMany(Collection<ToolboxImageFileProxy> images, bool standardMultipleMessage, int ctrlTypeIdx, int metadataIdx)
         {
             // images must not be empty: images[0] is read before any count check. presentData
             // guards against this.
-            object value = images[0].Data[metdataIdx];
+            object value = images[0].Data[metadataIdx];
 
             if (images.Count != 1)
             {
-                if (isMultipleValues(images, metdataIdx))
+                if (isMultipleValues(images, metadataIdx))
                 {
                     if (standardMultipleMessage)
                     {
@@ -1015,14 +1015,9 @@ namespace Microsoft.PhotoToolboxFoundation
         {
             if (fixUps != null)
             {
-                int idx;
-                string name;
                 foreach (MetadataAutoUxFixup fixup in fixUps)
                 {
-                    name = fixup.MetadataItemName;
-                    idx = policy.getTagIndex(name);
-
-                    fixup.MetadataItemIdx = idx;
+                    fixup.MetadataItemIdx = policy.getTagIndex(fixup.MetadataItemName);
                 }
             }
         }
@@ -1288,29 +1283,28 @@ namespace Microsoft.PhotoToolboxFoundation
                         Collection<MetadataAutoUxFixup> fixUps = panes[i].FixUps;
 
                         if (foundNode){
-                            string v1 = nodes.Current.GetAttribute("Visual", string.Empty);
-                            string v2 = nodes.Current.GetAttribute("Hierarchy", string.Empty);
-                            string v3 = nodes.Current.GetAttribute("Icon", string.Empty);
+                            string visual = nodes.Current.GetAttribute("Visual", string.Empty);
+                            string hierarchy = nodes.Current.GetAttribute("Hierarchy", string.Empty);
+                            string icon = nodes.Current.GetAttribute("Icon", string.Empty);
 
-                            if (!string.IsNullOrEmpty(v1))
+                            if (!string.IsNullOrEmpty(visual))
                             {
-                                panes[i].VisualName = v1;
+                                panes[i].VisualName = visual;
                             }
-                            if (!string.IsNullOrEmpty(v2))
+                            if (!string.IsNullOrEmpty(hierarchy))
                             {
                                 char[] slash = new char[1] { '\\' };
                                 // Hierarchy is a backslash-separated path. For example, "A\B"
                                 // becomes ["A", "B"].
-                                string[] sa = v2.Split(slash);
-                                panes[i].VisualNameHierarchy = sa;
+                                panes[i].VisualNameHierarchy = hierarchy.Split(slash);
                             }
                             
-                            if (!string.IsNullOrEmpty(v3))
+                            if (!string.IsNullOrEmpty(icon))
                             {
                                 Assembly a = Assembly.GetAssembly(panes[i].GetType());
                                 // The icon is an embedded resource named with the pane type's
                                 // namespace plus ".GIF." plus the Icon value.
-                                Stream s = a.GetManifestResourceStream(panes[i].GetType().Namespace + ".GIF." + v3);
+                                Stream s = a.GetManifestResourceStream(panes[i].GetType().Namespace + ".GIF." + icon);
                                 BitmapImage bitmap = new BitmapImage();
 
                                 bitmap.BeginInit();

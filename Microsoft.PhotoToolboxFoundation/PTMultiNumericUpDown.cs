@@ -78,7 +78,7 @@ namespace Microsoft.PhotoToolboxFoundation
         private static void onCellWidthPropertyChanged(DependencyObject obj, DependencyPropertyChangedEventArgs args)
         {
             PTMultiNumericUpDown control = (PTMultiNumericUpDown)obj;
-            control.changeCellWdiths(control.CellWidth);
+            control.changeCellWidths(control.CellWidth);
         }
 
         public int CellWidth
@@ -87,7 +87,7 @@ namespace Microsoft.PhotoToolboxFoundation
             set { SetValue(CellWidthProperty, value); }
         }
 
-        protected void changeCellWdiths(int newWidth)
+        protected void changeCellWidths(int newWidth)
         {
             // Only edit boxes are resized; delimiter boxes keep their fixed width of 8.
             if (theValues != null)
@@ -346,17 +346,17 @@ namespace Microsoft.PhotoToolboxFoundation
         {
             // Copied to a local so an unsubscribe between the null check and the call cannot leave
             // a null delegate.
-            EventHandler<EventArgs> eatme = this.ValueChanged;
-            if (eatme != null)
-                eatme(this, args);
+            EventHandler<EventArgs> handler = this.ValueChanged;
+            if (handler != null)
+                handler(this, args);
         }
 
         public event EventHandler<PTNumericUpDownAdjustmentEventArgs> ValueAdjusted;
         protected virtual void OnValueAdjusted(PTNumericUpDownAdjustmentEventArgs args)
         {
-            EventHandler<PTNumericUpDownAdjustmentEventArgs> eatme = this.ValueAdjusted;
-            if (eatme != null)
-                eatme(this, args);
+            EventHandler<PTNumericUpDownAdjustmentEventArgs> handler = this.ValueAdjusted;
+            if (handler != null)
+                handler(this, args);
         }
 
         private void editBox_GotFocus(object sender, RoutedEventArgs e)
@@ -472,21 +472,21 @@ namespace Microsoft.PhotoToolboxFoundation
 
         private static void increaseCommand(object sender, ExecutedRoutedEventArgs e)
         {
-            PTMultiNumericUpDown scrollBar = sender as PTMultiNumericUpDown;
+            PTMultiNumericUpDown upDown = sender as PTMultiNumericUpDown;
 
-            if (scrollBar != null)
+            if (upDown != null)
             {
-                scrollBar.upButton_Click(null, null);
+                upDown.upButton_Click(null, null);
             }
         }
 
         private static void decreaseCommand(object sender, ExecutedRoutedEventArgs e)
         {
-            PTMultiNumericUpDown scrollBar = sender as PTMultiNumericUpDown;
+            PTMultiNumericUpDown upDown = sender as PTMultiNumericUpDown;
 
-            if (scrollBar != null)
+            if (upDown != null)
             {
-                scrollBar.downButton_Click(null, null);
+                upDown.downButton_Click(null, null);
             }
         }
 

@@ -33,9 +33,9 @@ namespace Microsoft.PhotoToolboxFoundation
         public event EventHandler<EventArgs> TextChanged;
         protected virtual void OnTextChanged(EventArgs args)
         {
-            EventHandler<EventArgs> eatme = this.TextChanged;
-            if (eatme != null)
-                eatme(this, args);
+            EventHandler<EventArgs> handler = this.TextChanged;
+            if (handler != null)
+                handler(this, args);
         }
         /// <summary>
         /// Text, Minimum, Maximum and Value pass straight through to progressLabel and progressBar.
@@ -52,9 +52,9 @@ namespace Microsoft.PhotoToolboxFoundation
         public event EventHandler<EventArgs> MinimumChanged;
         protected virtual void OnMinimumChanged(EventArgs args)
         {
-            EventHandler<EventArgs> eatme = this.MinimumChanged;
-            if (eatme != null)
-                eatme(this, args);
+            EventHandler<EventArgs> handler = this.MinimumChanged;
+            if (handler != null)
+                handler(this, args);
         }
         public double Minimum
         {
@@ -68,9 +68,9 @@ namespace Microsoft.PhotoToolboxFoundation
         public event EventHandler<EventArgs> MaximumChanged;
         protected virtual void OnMaximumChanged(EventArgs args)
         {
-            EventHandler<EventArgs> eatme = this.MaximumChanged;
-            if (eatme != null)
-                eatme(this, args);
+            EventHandler<EventArgs> handler = this.MaximumChanged;
+            if (handler != null)
+                handler(this, args);
         }
         public double Maximum
         {
@@ -84,9 +84,9 @@ namespace Microsoft.PhotoToolboxFoundation
         public event EventHandler<EventArgs> ValueChanged;
         protected virtual void OnValueChanged(EventArgs args)
         {
-            EventHandler<EventArgs> eatme = this.ValueChanged;
-            if (eatme != null)
-                eatme(this, args);
+            EventHandler<EventArgs> handler = this.ValueChanged;
+            if (handler != null)
+                handler(this, args);
         }
         /// <summary>
         /// ProgressBar coerces Value into Minimum..Maximum, so set the range before the value.
@@ -106,7 +106,7 @@ namespace Microsoft.PhotoToolboxFoundation
         /// </summary>
         public Boolean CancelRequired
         {
-            get { return cancelButton.Visibility == Visibility.Visible ? true : false; }
+            get { return cancelButton.Visibility == Visibility.Visible; }
             set 
             { 
                 cancelButton.Visibility = value ? Visibility.Visible : Visibility.Hidden; 
