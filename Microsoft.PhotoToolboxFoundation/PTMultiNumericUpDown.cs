@@ -418,21 +418,21 @@ namespace Microsoft.PhotoToolboxFoundation
         /// </summary>
         private void upButton_Click(object sender, EventArgs e)
         {
-            int testMax = getValue(currentEditIndx);
+            int currentValue = getValue(currentEditIndx);
 
-            if (testMax < maxValues[currentEditIndx])
+            if (currentValue < maxValues[currentEditIndx])
             {
-                setValue(currentEditIndx, testMax + 1);
+                setValue(currentEditIndx, currentValue + 1);
             }
         }
 
         private void downButton_Click(object sender, EventArgs e)
         {
-            int testMin = getValue(currentEditIndx);
+            int currentValue = getValue(currentEditIndx);
 
-            if (testMin > minValues[currentEditIndx])
+            if (currentValue > minValues[currentEditIndx])
             {
-                setValue(currentEditIndx, testMin - 1);
+                setValue(currentEditIndx, currentValue - 1);
             }
         }
 
