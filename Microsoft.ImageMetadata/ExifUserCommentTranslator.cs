@@ -76,7 +76,7 @@ namespace Microsoft.ImageMetadata
                 byte[] rawToTranslate = (byte[])obj;
                 if (rawToTranslate.Length < PREFIX_LENGTH)
                 {
-                    MetadataExceptionHandler.throwException(new InvalidMetadataTranslationClassException("Exif UserComment missing character code"), 1);
+                    MetadataExceptionHandler.throwException(new InvalidMetadataTranslationClassException("Exif UserComment missing character code"), MetadataExceptionHandler.Load);
                 }
 
                 Encoding en = null;
@@ -98,7 +98,7 @@ namespace Microsoft.ImageMetadata
                     {
                         if (rawToTranslate[i] != 0 && rawToTranslate[i] != 0x20)
                         {
-                            MetadataExceptionHandler.throwException(new InvalidMetadataTranslationClassException("Exif UserComment character code unknown"), 1);
+                            MetadataExceptionHandler.throwException(new InvalidMetadataTranslationClassException("Exif UserComment character code unknown"), MetadataExceptionHandler.Load);
                         }
                     }
 
@@ -107,7 +107,7 @@ namespace Microsoft.ImageMetadata
                 }
                 if (en == null)
                 {
-                    MetadataExceptionHandler.throwException(new InvalidMetadataTranslationClassException("Exif UserComment character code not recognized"), 1);
+                    MetadataExceptionHandler.throwException(new InvalidMetadataTranslationClassException("Exif UserComment character code not recognized"), MetadataExceptionHandler.Load);
                 }
 
                 // Trailing nulls are trimmed because payloads are often zero-padded to a fixed
@@ -115,7 +115,7 @@ namespace Microsoft.ImageMetadata
                 return en.GetString(rawToTranslate, PREFIX_LENGTH, rawToTranslate.Length - PREFIX_LENGTH).TrimEnd('\0');
             }
 
-            MetadataExceptionHandler.throwException(new InvalidMetadataTranslationClassException("Wrong type"), 1);
+            MetadataExceptionHandler.throwException(new InvalidMetadataTranslationClassException("Wrong type"), MetadataExceptionHandler.Load);
             return null;
         }
 
@@ -127,7 +127,7 @@ namespace Microsoft.ImageMetadata
         {
             if (!(obj is string))
             {
-                MetadataExceptionHandler.throwException(new InvalidMetadataTranslationClassException("Wrong type"), 2);
+                MetadataExceptionHandler.throwException(new InvalidMetadataTranslationClassException("Wrong type"), MetadataExceptionHandler.Save);
             }
             string encodable = (string)obj;
             byte[] encoded = new byte[Encoding.Unicode.GetByteCount(encodable) + PREFIX_LENGTH];

@@ -65,14 +65,14 @@ namespace Microsoft.ImageMetadata
         }
 
         /// <summary>
-        /// Index 1 is the decimal-degrees format, which carries its sign in the number, so no N or
-        /// S suffix is added there.
+        /// The decimal-degrees format carries its sign in the number, so no N or S suffix is added
+        /// there.
         /// </summary>
         public override string ToString(int index)
         {
             string s = base.ToString(index);
 
-            if (index != 1)
+            if (index != LATLONG_DECIMALDEGREES_FORMAT)
             {
                 // For example, format 0 gives "37º 25' 5.38\" N".
                 s += (Direction) ? " N" : " S";

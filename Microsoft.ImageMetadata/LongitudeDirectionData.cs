@@ -67,14 +67,14 @@ namespace Microsoft.ImageMetadata
         }
 
         /// <summary>
-        /// Index 1 is the decimal-degrees format, which carries its sign in the number, so no E or
-        /// W suffix is added there.
+        /// The decimal-degrees format carries its sign in the number, so no E or W suffix is added
+        /// there.
         /// </summary>
         public override string ToString(int index)
         {
             string s = base.ToString(index);
             
-            if (index != 1)
+            if (index != LATLONG_DECIMALDEGREES_FORMAT)
             {
                 // For example, format 2 gives "122º, 30.5 W".
                 s += (Direction) ? " E" : " W";

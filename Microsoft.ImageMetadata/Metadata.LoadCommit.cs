@@ -28,9 +28,9 @@ namespace Microsoft.ImageMetadata
 			}
 
 			Exception exception = null;
-			// Passed to the exception handler to tell which stage failed: 1 before data
-			// conversion, 3 during it.
-			int errorState = 1;
+			// Passed to the exception handler to tell which stage failed: Load before data
+			// conversion, Parse during it.
+			int errorState = MetadataExceptionHandler.Load;
 
 			bool generateEvents = false;
 
@@ -92,7 +92,7 @@ namespace Microsoft.ImageMetadata
 									setUpDirty();
 									setUpValues();
 
-									errorState = 3;
+									errorState = MetadataExceptionHandler.Parse;
 
 									policy.createDataList(returnValues, values, dirty, errorCodes);
 									// Legacy values are marked dirty so that a later commit writes
@@ -189,7 +189,7 @@ namespace Microsoft.ImageMetadata
                 
 			if (exception != null)
 			{
-				MetadataExceptionHandler.throwException(exception, 2);
+				MetadataExceptionHandler.throwException(exception, MetadataExceptionHandler.Save);
 			}
 
 			// Dirty flags are cleared only after a write that did not throw.

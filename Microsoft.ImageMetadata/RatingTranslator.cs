@@ -10,9 +10,9 @@ namespace Microsoft.ImageMetadata
 			// A pair holds a star value first and a percentage second; the star value wins when
 			// both are present.
 			switch (ExtendedValueArray.verifyArray(obj, 2,false)) {
-				case 0:
+				case ExtendedValueArray.NULL_VALUE:
 					return null;
-				case 1:
+				case ExtendedValueArray.INVALID_ARRAY:
 					if (obj is int) {
 						return obj;
 					}
@@ -20,7 +20,7 @@ namespace Microsoft.ImageMetadata
 						return Int32.Parse((string)obj);
 					}
 					throw new InvalidFileMetaDataException("rating data invalid");
-				case 2:
+				case ExtendedValueArray.VALID_ARRAY:
 					object[] arr = (object[])obj;
 					if (arr[0] != null) {
 						if (arr[0] is int) {

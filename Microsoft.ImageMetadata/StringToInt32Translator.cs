@@ -31,7 +31,7 @@ namespace Microsoft.ImageMetadata
                 return Convert.ToInt32(obj);
             }
 
-            MetadataExceptionHandler.throwException(new InvalidMetadataTranslationClassException("Wrong type"), 1);
+            MetadataExceptionHandler.throwException(new InvalidMetadataTranslationClassException("Wrong type"), MetadataExceptionHandler.Load);
             return null;
         }
 
@@ -42,7 +42,7 @@ namespace Microsoft.ImageMetadata
                 return obj.ToString();
             }
 
-            MetadataExceptionHandler.throwException(new InvalidMetadataTranslationClassException("Wrong type"), 2);
+            MetadataExceptionHandler.throwException(new InvalidMetadataTranslationClassException("Wrong type"), MetadataExceptionHandler.Save);
             return null;
         }
 

@@ -40,7 +40,7 @@ namespace Microsoft.ImageMetadata
             else
             {
                 // Throw wrong type
-                MetadataExceptionHandler.throwException(new InvalidMetadataTranslationClassException("Wrong type"), 2);
+                MetadataExceptionHandler.throwException(new InvalidMetadataTranslationClassException("Wrong type"), MetadataExceptionHandler.Save);
             }
             return null;
         }

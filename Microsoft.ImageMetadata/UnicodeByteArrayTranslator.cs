@@ -39,7 +39,7 @@ namespace Microsoft.ImageMetadata
                 }
                 catch (DecoderFallbackException)
                 {
-                    MetadataExceptionHandler.throwException(new InvalidMetadataTranslationClassException("Bad Unicode encoding"), 1);
+                    MetadataExceptionHandler.throwException(new InvalidMetadataTranslationClassException("Bad Unicode encoding"), MetadataExceptionHandler.Load);
                 }
                 // The null terminator added by translateOut is removed, so a string that is
                 // written and read back comes out the same.
@@ -47,7 +47,7 @@ namespace Microsoft.ImageMetadata
             }
             else
             {
-                MetadataExceptionHandler.throwException(new InvalidMetadataTranslationClassException("Wrong type"), 1);
+                MetadataExceptionHandler.throwException(new InvalidMetadataTranslationClassException("Wrong type"), MetadataExceptionHandler.Load);
             }
             return null;
         }
@@ -62,7 +62,7 @@ namespace Microsoft.ImageMetadata
             }
             else
             {
-                MetadataExceptionHandler.throwException(new InvalidMetadataTranslationClassException("Wrong type"), 2);
+                MetadataExceptionHandler.throwException(new InvalidMetadataTranslationClassException("Wrong type"), MetadataExceptionHandler.Save);
             }
             return null;
         }
