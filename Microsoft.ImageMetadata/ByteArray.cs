@@ -142,7 +142,7 @@ namespace Microsoft.ImageMetadata
 
             if (Format == null)
             {
-                return s.ToString();
+                return s;
             }
             return string.Format(Format, s);
 

@@ -30,10 +30,10 @@ namespace Microsoft.ImageMetadata
             int sec = 0;
 
             // Only strings are accepted beyond this point
-            Type stringType = obj.GetType();
-            if (!stringType.Equals(typeof(string)))
+            Type objType = obj.GetType();
+            if (!objType.Equals(typeof(string)))
             {
-                throw new InvalidMetadataDateFormatException(tag.Name + ": should not be of type" + stringType.ToString());
+                throw new InvalidMetadataDateFormatException(tag.Name + ": should not be of type" + objType.ToString());
             }
 
             // Protection from null strings.

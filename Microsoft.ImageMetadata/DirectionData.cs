@@ -316,7 +316,7 @@ namespace Microsoft.ImageMetadata
                 DirectionData data = (DirectionData)obj;
 
                 // Values in opposite hemispheres are never equal, even at zero.
-                if (!((DirectionData)obj).Direction.Equals(this.Direction))
+                if (!data.Direction.Equals(this.Direction))
                 {
                     return false;
                 }
@@ -461,7 +461,7 @@ namespace Microsoft.ImageMetadata
 
             // these all need to be set
             bool bPos = true;
-            double seconds = -1;
+            double minutes = -1;
 
             // find the '.' in the input string.
 
@@ -498,12 +498,11 @@ namespace Microsoft.ImageMetadata
                 {
                     try
                     {
-                        // Digits between the degrees and the letter are read as minutes although
-                        // the variable is named seconds; "3725.0896N" gives 37 degrees and 25.0896
-                        // minutes.
+                        // Digits between the degrees and the letter are read as minutes;
+                        // "3725.0896N" gives 37 degrees and 25.0896 minutes.
                         string minSec = workString.Substring(2, index2 - 2);
                         degrees = int.Parse(workString.Substring(0, 2));
-                        seconds = double.Parse(minSec, CultureInfo.InvariantCulture);
+                        minutes = double.Parse(minSec, CultureInfo.InvariantCulture);
                     }
                     catch (ArgumentOutOfRangeException)
                     {
@@ -548,7 +547,7 @@ namespace Microsoft.ImageMetadata
                         // "12251.2419W" gives 122 degrees and 51.2419 minutes.
                         string minSec = workString.Substring(3, index2 - 3);
                         degrees = int.Parse(workString.Substring(0, 3));
-                        seconds = double.Parse(minSec, CultureInfo.InvariantCulture);
+                        minutes = double.Parse(minSec, CultureInfo.InvariantCulture);
                     }
                     catch (ArgumentOutOfRangeException)
                     {
@@ -583,7 +582,7 @@ namespace Microsoft.ImageMetadata
             {
                 // The value -1 means no layout with a hemisphere letter was parsed, so decNum
                 // holds decimal degrees.
-                if (seconds == -1)
+                if (minutes == -1)
                 {
                     degrees = (int)System.Math.Floor(decNum);
                     if (degrees > abs)
@@ -611,7 +610,7 @@ namespace Microsoft.ImageMetadata
                             // the degrees again and discards their sign, so bPos alone sets the
                             // hemisphere.
                             newValue = new DirectionData(abs, degrees * ((bPos) ? 1 : -1),
-                                seconds, bPos);
+                                minutes, bPos);
                         }
                         catch (InvalidMetadataDataFormatException)
                         {

@@ -13,7 +13,7 @@ namespace Microsoft.ImageMetadata
 			if (obj == null) { return null; }
 			if (obj is string) {
 				// A single string is returned as it stands.
-				return (string)obj; // must be string, no return setting, EXIF is just-one so no sub-array!! 
+				return obj; // must be string, no return setting, EXIF is just-one so no sub-array!! 
 			}
 			if (obj is String[]) {//someone has a brilliant idea to screw us with a array when a single would do!
 				String[] arr = (String[])obj;

@@ -348,8 +348,8 @@ namespace Microsoft.ImageMetadata
             }
 
             // The rationals are unsigned, so only the reference letters set the hemisphere.
-            this.latitude = new LatitudeDirectionData((int)degree1, latMins, dir1);
-            this.longitude = new LongitudeDirectionData((int)degree2, longMins, dir2);
+            this.latitude = new LatitudeDirectionData(degree1, latMins, dir1);
+            this.longitude = new LongitudeDirectionData(degree2, longMins, dir2);
             return this;
         }
 

@@ -212,11 +212,9 @@ namespace Microsoft.ImageMetadata
 				// The result is sized by the policy's tag count, not by the number of legacy tags.
 				System.Array newValues = System.Array.CreateInstance(typeof(System.Object), policy.RawTagCount);
 
-				uint[] theTags = tags;
-
 				String[] oldValues = (String[])em1Extract.GetMetadata(filename,
 					(EMD_EM1ONLY | EMD_FORMAT | EMD_FOR_IMAGEMETADATA),
-					theTags,
+					tags,
 					null);
 
 				// A count mismatch means the legacy results cannot be matched to tagData, so the
@@ -236,13 +234,13 @@ namespace Microsoft.ImageMetadata
 					tempDirty[i] = false;
 					if (!System.String.IsNullOrEmpty(tagNumber))
 					{
-						int eek = Int32.Parse(tagNumber);
-						if (onlyXmpIptc == false || tagData[eek].iptcXmp == true)
+						int legacyIndex = Int32.Parse(tagNumber);
+						if (onlyXmpIptc == false || tagData[legacyIndex].iptcXmp == true)
 						{
-							newValues.SetValue((System.Object)oldValues[eek], i);
-							// Tags with write flags 2 or 4 take the value but are not marked
+							newValues.SetValue(oldValues[legacyIndex], i);
+							// Read-only and policy-only tags take the value but are not marked
 							// dirty.
-							if (tag.WriteFlags != 2 && tag.WriteFlags != 4)
+							if (tag.WriteFlags != Policies.READONLY && tag.WriteFlags != Policies.PAY_FORWARD)
 								tempDirty[i] = true;
 						}
 					}
@@ -269,8 +267,8 @@ namespace Microsoft.ImageMetadata
 				String tagNumber = tag.getKeyedValue("PhotoInfoV1");
 				if (!System.String.IsNullOrEmpty(tagNumber))
 				{
-					int eek = Int32.Parse(tagNumber);
-					if (values.GetValue(i) != null && tagData[eek].iptcXmp == true)
+					int legacyIndex = Int32.Parse(tagNumber);
+					if (values.GetValue(i) != null && tagData[legacyIndex].iptcXmp == true)
 					{
 						canParse = true;
 						break;
@@ -295,8 +293,8 @@ namespace Microsoft.ImageMetadata
 				{
 					return;
 				}
-				Array getHere = policy.ComClass.GetMetadata(filename, em3Flags, null, errorCodes, ref fileFlags, null);
-				ReleaseComObjectsInArray(getHere);
+				Array sidecarValues = policy.ComClass.GetMetadata(filename, em3Flags, null, errorCodes, ref fileFlags, null);
+				ReleaseComObjectsInArray(sidecarValues);
 				// Sized by TagCount but filled only up to RawTagCount.
 				tempDirty = new Boolean[policy.TagCount];
 
@@ -307,14 +305,14 @@ namespace Microsoft.ImageMetadata
 					tempDirty[i] = false;
 					if (!System.String.IsNullOrEmpty(tagNumber))
 					{
-						int eek = Int32.Parse(tagNumber);
-						if (tagData[eek].iptcXmp == true)
+						int legacyIndex = Int32.Parse(tagNumber);
+						if (tagData[legacyIndex].iptcXmp == true)
 						{
-							Object valueHolder = getHere.GetValue(i);
+							Object valueHolder = sidecarValues.GetValue(i);
 							if (valueHolder != null)
 							{
 								values.SetValue(valueHolder, i);
-								if (tag.WriteFlags != 2 && tag.WriteFlags != 4)
+								if (tag.WriteFlags != Policies.READONLY && tag.WriteFlags != Policies.PAY_FORWARD)
 									tempDirty[i] = true;
 							}
 						}
@@ -343,8 +341,8 @@ namespace Microsoft.ImageMetadata
 				{
 					// Only the low seven bits are compared because oldCr2Type ORs the type into
 					// its result.
-					int otrueHeaderType = oldCr2Type(buffer, NOT_OLD_FILE);
-					if ((otrueHeaderType & 0x7f) == OLD_CR2_FILE)
+					int headerType = oldCr2Type(buffer, NOT_OLD_FILE);
+					if ((headerType & 0x7f) == OLD_CR2_FILE)
 					{
 						byte[] buffer2 = new byte[4];
 						// Now we have to parse this stupid CR2 file.
@@ -357,7 +355,7 @@ namespace Microsoft.ImageMetadata
 
 						// Reads four bytes starting three before the offset to find the FF D9
 						// marker, which may sit one byte earlier than the offset says.
-						fileStream.Seek((long)(trueIndex1 - 3), SeekOrigin.Begin);
+						fileStream.Seek(trueIndex1 - 3, SeekOrigin.Begin);
 
 						bytesRead = fileStream.Read(buffer2, 0, 4);
 						fileStream.Close();

@@ -210,8 +210,7 @@ namespace Microsoft.ImageMetadata
 		{
 			get
 			{
-				int cnt = RawTagCount;
-				return cnt;
+				return RawTagCount;
 			}
 		}
 
@@ -401,7 +400,7 @@ namespace Microsoft.ImageMetadata
 								{
 									//get the return value from the translator's translateOut method
 									//it will either be a single string, or an array of strings
-									((Array)array).SetValue(((ITranslateRawValue)obj).translateOut(values[i], tags[i]), i);
+									array.SetValue(((ITranslateRawValue)obj).translateOut(values[i], tags[i]), i);
 									haveRawValue = true;
 								}
 							}
@@ -419,7 +418,7 @@ namespace Microsoft.ImageMetadata
 			if (gotSoftware == true && idxSoftware > -1)
 			{
 				values[idxSoftware] = "Fabrikam Pro Photo Tools";
-				((Array)array).SetValue(values[idxSoftware], idxSoftware);
+				array.SetValue(values[idxSoftware], idxSoftware);
 			}
 			return array;
 		}
@@ -513,18 +512,18 @@ namespace Microsoft.ImageMetadata
 						throw new InvalidMetadataTranslationClassException("No translator for " + p.Name);
 
 					// get the translator type info
-					Type ttype = translators[idxTranslator].TranslatorType;
-					if (ttype == null)
+					Type translatorType = translators[idxTranslator].TranslatorType;
+					if (translatorType == null)
 						throw new InvalidMetadataTranslationClassException(translators[idxTranslator].Name,translators[idxTranslator].NameSpace);
 
 					// create the translator class
-					ITranslateRawValue transTntf = (ITranslateRawValue)Activator.CreateInstance(ttype);
+					ITranslateRawValue translator = (ITranslateRawValue)Activator.CreateInstance(translatorType);
 
-					if (transTntf == null)
+					if (translator == null)
 						throw new InvalidMetadataTranslationClassException(translators[idxTranslator].Name,translators[idxTranslator].NameSpace);
 					// and use the class to "explode" the input array out into the
 					// N
-					newValue = (object[]) transTntf.translateOut(newValue,policies[index-RawTagCount]);
+					newValue = (object[]) translator.translateOut(newValue,policies[index-RawTagCount]);
 				}
 				else
 				{
@@ -740,10 +739,10 @@ namespace Microsoft.ImageMetadata
 							string path = t.Path;
 
 							// get the render flag
-							uint flags = (uint) t.Flags;
+							uint flags = t.Flags;
 
 							//get the var type
-							uint varType = (uint) t.VarType;
+							uint varType = t.VarType;
 							// write out the path accordingto the current tagpaths counter
 							tagPaths.SetValue(path,tagPathsCnt);
 
@@ -803,13 +802,11 @@ namespace Microsoft.ImageMetadata
 
 			if (typeName.CompareTo("Int32") == 0)
 			{
-				int retVal = Convert.ToInt32(obj);
-				return retVal;
+				return Convert.ToInt32(obj);
 			}
 			else if (typeName.CompareTo("Int64") == 0)
 			{
-				long retVal = Convert.ToInt64(obj);
-				return retVal;
+				return Convert.ToInt64(obj);
 			}
 			else
 				return defaultObjectType(obj);
@@ -847,10 +844,10 @@ namespace Microsoft.ImageMetadata
 
 					if(theClass != null)
 					{
-						ITranslateRawValue tlater = (ITranslateRawValue)Activator.CreateInstance(theClass);
+						ITranslateRawValue translator = (ITranslateRawValue)Activator.CreateInstance(theClass);
 
-						if(tlater != null)
-							return tlater.translateIn(obj, (isTag) ? (BasicTagNode) tags[index] : (BasicTagNode) policies[index]);
+						if(translator != null)
+							return translator.translateIn(obj, (isTag) ? (BasicTagNode) tags[index] : (BasicTagNode) policies[index]);
 					}
 					throw new InvalidMetadataTranslationClassException(translators[dtIdx].Name,translators[dtIdx].NameSpace);
 				}
@@ -868,8 +865,7 @@ namespace Microsoft.ImageMetadata
 			}
 			catch (System.Exception ex)
 			{
-				InvalidFileMetaDataException newEx = new InvalidFileMetaDataException(string.Format("Error parsing data for tag {0}",getTag((isTag) ? index : index + RawTagCount).Name),ex);
-				throw newEx;
+				throw new InvalidFileMetaDataException(string.Format("Error parsing data for tag {0}",getTag((isTag) ? index : index + RawTagCount).Name),ex);
 			}
 		}
 		/// <summary>
@@ -918,11 +914,11 @@ namespace Microsoft.ImageMetadata
 					if (!dirty[idx])
 					{
 
-						Policy jj = policies[pidx];
+						Policy p = policies[pidx];
 
-						int [] fixup = jj.Fixup;
+						int [] fixup = p.Fixup;
 
-						switch (jj.Verb)
+						switch (p.Verb)
 						{
 							case (PolicyVerb.FirstOf):
 							{
@@ -950,8 +946,8 @@ namespace Microsoft.ImageMetadata
 
 									for (int i = 0; i < fixup.Length; i++)
 									{
-										int flag = jj.readFlags(i);
-										if (flag == Policies.SPECIAL_32)
+										int flag = p.readFlags(i);
+										if (flag == Policies.IMMEDIATE)
 										{
 											// Passes null for dirty, so the copy is not marked for
 											// writing.

@@ -936,7 +936,7 @@ namespace Microsoft.ImageMetadata
             // fix-up the index for the tag datatype & translator 
             for (i = 0; i < this.tags.Count; i++)
             {
-                Tag tag = (Tag)this.tags[i];
+                Tag tag = this.tags[i];
                 // Empty names mean no data type or translator was given, so those indexes stay at
                 // -1.
                 String datatypeName = tag.DataTypeName;
@@ -970,12 +970,12 @@ namespace Microsoft.ImageMetadata
             // against the final tag count.
             for (i = 0; i < this.policies.Count; i++)
             {
-                Policy policy = (Policy)this.policies[i];
+                Policy policy = this.policies[i];
                 // A policy reaching this point has at least one element, because empty policies
                 // were dropped while parsing.
                 int count = policy.Count;
-                int[] fixruptagindex = new int[count];
-                DebugEx.Assert(fixruptagindex != null, "Can not create array for validating polixy");
+                int[] fixupTagIndex = new int[count];
+                DebugEx.Assert(fixupTagIndex != null, "Can not create array for validating polixy");
                 String datatypeName = policy.DataTypeName;
                 String datatranslatorName = policy.DataTranslatorName;
                 if (!String.IsNullOrEmpty(datatranslatorName))
@@ -1006,7 +1006,7 @@ namespace Microsoft.ImageMetadata
                     int idx = this.tags.find(tagname);
                     if (idx > -1)
                     {
-                        fixruptagindex[j] = idx;
+                        fixupTagIndex[j] = idx;
                     }
                     // A separate check keeps a tag match from being overwritten by a policy
                     // lookup.
@@ -1020,7 +1020,7 @@ namespace Microsoft.ImageMetadata
                             // offset by tags.Count. With 10 tags, a policy element naming the
                             // policy at index 2 gets 12. Readers of Fixup must subtract tags.Count
                             // to reach a policy.
-                            fixruptagindex[j] = idx + this.tags.Count;
+                            fixupTagIndex[j] = idx + this.tags.Count;
                         }
                     }
                     if (idx == -1)
@@ -1030,7 +1030,7 @@ namespace Microsoft.ImageMetadata
                 }
                 // The fixup array matches the policy's elements one to one, so fixup[j] resolves
                 // parseElement(j).
-                policy.Fixup = fixruptagindex;
+                policy.Fixup = fixupTagIndex;
             }
             return true;
         }
@@ -1093,10 +1093,9 @@ namespace Microsoft.ImageMetadata
             {
                 return null;
             }
-            XmlNode extractNode = xmlDoc;
             // Parsing starts at the document node, the only place isTheNodeInteresting accepts
             // XmlNodeType.Document.
-            this.parseXmlDom(extractNode);
+            this.parseXmlDom(xmlDoc);
             // References are resolved only after the whole file is read, so tags, policies, types
             // and translators may appear in any order in the XML.
             if (!this.validate())
@@ -1213,7 +1212,7 @@ namespace Microsoft.ImageMetadata
             {
                 // fix masks the value with all (0x7F). Values are the single-bit constants of
                 // DataReadWriteAttributes and are not meant to be combined.
-                this.readFlags.fix((int)value, DataReadWriteAttributes.all);
+                this.readFlags.fix(value, DataReadWriteAttributes.all);
             }
         }
 
@@ -1511,15 +1510,15 @@ namespace Microsoft.ImageMetadata
         }
 
 
-        internal override Element createElement(string na)
+        internal override Element createElement(string name)
         {
-            if (String.IsNullOrEmpty(na))
+            if (String.IsNullOrEmpty(name))
             {
                 return null;
             }
             PolicyElement t = new PolicyElement();
             DebugEx.Assert(t != null, "Can not create new Policy element.");
-            t.Name = na;
+            t.Name = name;
             return t;
         }
 
@@ -1595,15 +1594,15 @@ namespace Microsoft.ImageMetadata
             return true;
         }
 
-        internal override Element createElement(string na)
+        internal override Element createElement(string name)
         {
-            if (String.IsNullOrEmpty(na))
+            if (String.IsNullOrEmpty(name))
             {
                 return null;
             }
             TagElement t = new TagElement();
             DebugEx.Assert(t != null, "Can not create new tag element.");
-            t.Name = na;
+            t.Name = name;
             return t;
         }
     }
@@ -1894,7 +1893,7 @@ namespace Microsoft.ImageMetadata
         internal const int NOT_NULL = DataReadWriteAttributes.previousOnly;
         internal const int IGNORE_IF_NULL = DataReadWriteAttributes.always;
         internal const int OVERWRITE_IF_NULL = DataReadWriteAttributes.delete;
-        internal const int SPECIAL_32 = DataReadWriteAttributes.immediate;
+        internal const int IMMEDIATE = DataReadWriteAttributes.immediate;
 
         /// <summary>
         /// The cast holds because only Policy objects are added to this list.

@@ -57,11 +57,11 @@ namespace Microsoft.ImageMetadata
             }
             else if (obj is System.Collections.ObjectModel.Collection<String>)
             {
-                System.Collections.ObjectModel.Collection<String> samc = obj as System.Collections.ObjectModel.Collection<String>;
-                sa = new String[samc.Count];
+                System.Collections.ObjectModel.Collection<String> collection = obj as System.Collections.ObjectModel.Collection<String>;
+                sa = new String[collection.Count];
                 for (int i = 0; i < sa.Length; i++)
                 {
-                    sa[i] = samc[i];
+                    sa[i] = collection[i];
                 }
             }
             else
@@ -122,7 +122,7 @@ namespace Microsoft.ImageMetadata
         public override object translateOut(object obj, BasicTagNode tag)
         {
             // Throws if obj is not a StringArray.
-            return covertOutputObject(((StringArray)obj).values);
+            return convertOutputObject(((StringArray)obj).values);
            
         }
 
@@ -135,10 +135,10 @@ namespace Microsoft.ImageMetadata
         /// <returns></returns>
         public override object convertToIntrinsic()
         {
-            return covertOutputObject(values);
+            return convertOutputObject(values);
         }
 
-        private object covertOutputObject(object[] theArray)
+        private object convertOutputObject(object[] theArray)
         { 
             if(theArray == null)
             {

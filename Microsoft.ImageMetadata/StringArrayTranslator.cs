@@ -39,8 +39,7 @@ namespace Microsoft.ImageMetadata
         {
             if (obj is string[])
             {
-                string[] stringArray = (string[])obj;
-                return string.Join(";", stringArray);
+                return string.Join(";", (string[])obj);
             }
             else
             {

@@ -48,7 +48,7 @@ namespace Microsoft.ImageMetadata
     public class Rational : RationalBase
     {
         /// <summary>
-        ///     nominator + (denominator &lt;&lt; 32)
+        ///     numerator + (denominator &lt;&lt; 32)
         /// </summary>
         protected long val;
 
@@ -99,8 +99,7 @@ namespace Microsoft.ImageMetadata
 
             if (obj is UInt64)
             {
-                UInt64 rawUInt64 = (UInt64)obj;
-                this.val = (Int64)rawUInt64;
+                this.val = (Int64)(UInt64)obj;
             }
             else if (obj is Int64)
             {
@@ -117,13 +116,13 @@ namespace Microsoft.ImageMetadata
                 int pos = wholeString.IndexOf('/');
                 if ((pos > 0) && (pos < wholeString.Length))
                 {
-                    Int64 nominator;
+                    Int64 numerator;
                     Int64 denominator;
                     // "1/3" gives 1 | (3 << 32). The numerator is masked to 32 bits, and a
                     // negative denominator sets the high sign bits.
-                    nominator = Convert.ToInt64(wholeString.Substring(0, pos));
+                    numerator = Convert.ToInt64(wholeString.Substring(0, pos));
                     denominator = Convert.ToInt64(wholeString.Substring(pos + 1));
-                    wholeValue = (nominator & 0xFFFFFFFF) | (denominator << 32);
+                    wholeValue = (numerator & 0xFFFFFFFF) | (denominator << 32);
                 }
                 else
                 {
@@ -199,8 +198,8 @@ namespace Microsoft.ImageMetadata
                     denominator = 1;
                 }
 
-                Int32 nominator = (Int32)(this.val & 0xFFFFFFFF);
-                return Convert.ToDouble(nominator) / denominator;
+                Int32 numerator = (Int32)(this.val & 0xFFFFFFFF);
+                return Convert.ToDouble(numerator) / denominator;
             }
         }
     }
@@ -212,7 +211,7 @@ namespace Microsoft.ImageMetadata
     public class URational : RationalBase
     {
         /// <summary>
-        ///     nominator + (denominator &lt;&lt; 32)
+        ///     numerator + (denominator &lt;&lt; 32)
         /// </summary>
         protected ulong val;
 
@@ -260,8 +259,7 @@ namespace Microsoft.ImageMetadata
 
             if (obj is Int64)
             {
-                Int64 rawInt64 = (Int64)obj;
-                this.val = (UInt64)rawInt64;
+                this.val = (UInt64)(Int64)obj;
             }
             else if (obj is UInt64)
             {
@@ -348,14 +346,14 @@ namespace Microsoft.ImageMetadata
             {
                 // The low half is the numerator and the high half the denominator. A zero
                 // denominator is read as 1, as in Rational.
-                double modifier = (double)(this.val & 0xFFFFFFFF);
-                double modifyee = (double)(this.val >> 32);
-                if (modifyee == 0)
+                double numerator = this.val & 0xFFFFFFFF;
+                double denominator = this.val >> 32;
+                if (denominator == 0)
                 {
-                    modifyee = 1;
+                    denominator = 1;
                 }
 
-                return modifier / modifyee;
+                return numerator / denominator;
             }
         }
 
@@ -558,7 +556,7 @@ namespace Microsoft.ImageMetadata
 
         protected override string getStringRepresentation()
         {
-            string returnAperture;
+            string returnShutterSpeed;
             double valResult = this.asDouble;
             if (doApexCalc)
             {
@@ -577,20 +575,20 @@ namespace Microsoft.ImageMetadata
                 double valFloor = Math.Floor(valResult);
                 if (valFloor == valResult)
                 {
-                    returnAperture = string.Format("{0}", valFloor);
+                    returnShutterSpeed = string.Format("{0}", valFloor);
                 }
                 else
                 {
-                    returnAperture = string.Format("{0:0.#}", valResult);
+                    returnShutterSpeed = string.Format("{0:0.#}", valResult);
                 }
             }
             else
             {
                 // Sub-second times are written as reciprocals: 0.004 gives "1/250". A zero
                 // valResult yields "1/∞".
-                returnAperture = string.Format("1/{0}", Math.Round((double)1 / valResult));
+                returnShutterSpeed = string.Format("1/{0}", Math.Round((double)1 / valResult));
             }
-            return returnAperture;
+            return returnShutterSpeed;
         }
         public override object translateIn(object obj, BasicTagNode tag)
         {

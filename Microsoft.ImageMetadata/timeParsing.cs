@@ -46,19 +46,19 @@ namespace Microsoft.ImageMetadata
 			get { return date; }
 		}
 		public override object translateIn(object obj, BasicTagNode tag) {
-			// verifyArray results as this code uses them: 0 and 4 give no value, 1 is a single
-			// object, 2 is an array of the expected length.
+			// An empty or partly filled array gives no value, an invalid array is a single
+			// object, and a valid one is an array of the expected length.
 			switch (ExtendedValueArray.verifyArray(obj, 2, true)) {
-				case 0:
+				case ExtendedValueArray.NULL_VALUE:
 					return null;
-				case 1:
+				case ExtendedValueArray.INVALID_ARRAY:
 					if( obj is GpsDatum) {
 						return obj;
 					}
 					throw new InvalidFileMetaDataException("GPS datum invalid");
-				case 4:
+				case ExtendedValueArray.MISSING_MEMBERS:
 					return null;
-				case 2:
+				case ExtendedValueArray.VALID_ARRAY:
 					object[] datum = (object[])obj;
 					if (!(datum[0] is LatLongDatum)) {
 						throw new InvalidFileMetaDataException("GPS datum invalid");
@@ -104,16 +104,16 @@ namespace Microsoft.ImageMetadata
 			// Reading accepts either a ready DateTime or a pair of a date and a three-part time,
 			// hour, minute, second.
 			switch (ExtendedValueArray.verifyArray(obj, 2, true)) {
-				case 0:
+				case ExtendedValueArray.NULL_VALUE:
 					return null;
-				case 1:
+				case ExtendedValueArray.INVALID_ARRAY:
 					if (obj is DateTime) {//iconverted from exif
-						return obj; ;
+						return obj;
 					}
 					throw new InvalidFileMetaDataException("GPS date invalid");
-				case 4:
+				case ExtendedValueArray.MISSING_MEMBERS:
 					return null;
-				case 2:
+				case ExtendedValueArray.VALID_ARRAY:
 					object[] ret = (object[])obj;
 					if (!(ret[0] is DateTime)) {
 						throw new InvalidFileMetaDataException("GPS date invalid");
@@ -142,28 +142,28 @@ namespace Microsoft.ImageMetadata
 		public override object translateOut(object obj, BasicTagNode tag) {
 			// The array has three slots: the date tag, the time tag and, in the last slot, the
 			// value to write.
-			if (ExtendedValueArray.verifyArray(obj, 3, false) != 2) {
+			if (ExtendedValueArray.verifyArray(obj, 3, false) != ExtendedValueArray.VALID_ARRAY) {
 				throw new InvalidFileMetaDataException("GPS date invalid");
 			}
-			object[] recality = (object[])obj;
+			object[] slots = (object[])obj;
 			// A null value clears both output slots so both tags are removed together.
-			if (recality[2] == null) {
+			if (slots[2] == null) {
 				for (int i = 0; i < 2; i++) {
-					recality[i] = null;
+					slots[i] = null;
 				}
-			} else if (recality[2] is DateTime) {
-				recality[0] = recality[2];
-				DateTime d = (DateTime)recality[2];
+			} else if (slots[2] is DateTime) {
+				slots[0] = slots[2];
+				DateTime d = (DateTime)slots[2];
 				// Seconds are written whole; milliseconds of the DateTime are lost on the way out.
 				double[] d2 = new double[3];
-				d2[0] = (double)d.Hour;
-				d2[1] = (double)d.Minute;
-				d2[2] = (double)d.Second;
-				recality[1] = new RationalArray(d2);
+				d2[0] = d.Hour;
+				d2[1] = d.Minute;
+				d2[2] = d.Second;
+				slots[1] = new RationalArray(d2);
 			} else {
 				throw new InvalidFileMetaDataException("GPS date invalid");
 			}
-			return recality;
+			return slots;
 		}
 		public override object convertToIntrinsic() {
 			return null;
