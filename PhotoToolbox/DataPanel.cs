@@ -229,8 +229,8 @@ namespace PhotoToolbox {
                 return tvi;
             }
 
-            foreach (TreeViewItem nexTvi in tvi.Items) {
-                TreeViewItem rtvi = findNode(nexTvi, name);
+            foreach (TreeViewItem nextTvi in tvi.Items) {
+                TreeViewItem rtvi = findNode(nextTvi, name);
                 if (rtvi != null) {
                     return (rtvi);
                 }
@@ -315,7 +315,7 @@ namespace PhotoToolbox {
                 if (currentPane.metadataUpdate((ToolboxImageFileProxy) image, idx) == false) {
                     // Changes to images outside the current selection are not pushed to the pane.
                     if (controller.Selection.Contains((ToolboxImageFileProxy) image)) {
-                        MetadataAutoUxFixup.updateTabData((Collection<ToolboxImageFileProxy>) controller.Selection, currentPane, (ToolboxImageFileProxy) image, idx);
+                        MetadataAutoUxFixup.updateTabData(controller.Selection, currentPane, (ToolboxImageFileProxy) image, idx);
                     }
                 }
             }
@@ -390,7 +390,7 @@ namespace PhotoToolbox {
                 foreach (KeyValuePair<string, Object> kv in metaData) {
                     // Each key must map to a tag index known to the policy. The value is then
                     // written to every selected image.
-                    idx = controller.Policy.getTagIndex((string) kv.Key);
+                    idx = controller.Policy.getTagIndex(kv.Key);
                     foreach (ToolboxImageFileProxy image in selection) {
                         image.Data[idx] = kv.Value;
                     }

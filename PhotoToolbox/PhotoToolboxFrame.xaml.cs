@@ -183,7 +183,7 @@ namespace PhotoToolbox
         bool loadUnits()
         {
             Microsoft.Win32.RegistryKey subKey = null;
-            Microsoft.Win32.RegistryKey deeper = null;
+            Microsoft.Win32.RegistryKey productKey = null;
             bool loaded = false;
 
             try
@@ -191,7 +191,7 @@ namespace PhotoToolbox
                 // subKey is opened only so that it is closed in the finally block. The pane
                 // defaults come from the parent key.
                 subKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Pro Photo Tools\Assemblies");
-                deeper = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Pro Photo Tools");
+                productKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Pro Photo Tools");
 
                 // Factory order sets the order of panes and of the Tools and Tasks menu items. It
                 // also decides which data pane names claim access keys first.
@@ -209,9 +209,9 @@ namespace PhotoToolbox
 
                 // If the user did not start with a command line request, call up the 
                 // default set from last time.
-                if (Environment.GetCommandLineArgs().Length <= 1 && deeper != null)
+                if (Environment.GetCommandLineArgs().Length <= 1 && productKey != null)
                 {
-                    string chosenInitial = (string)deeper.GetValue("BrowserActivePane", String.Empty);
+                    string chosenInitial = (string)productKey.GetValue("BrowserActivePane", String.Empty);
                     if (!String.IsNullOrEmpty(chosenInitial))
                     {
                         initialBrowserPane = chosenInitial;
@@ -222,9 +222,9 @@ namespace PhotoToolbox
                 // A data pane saved in the user settings wins. The machine default is read only
                 // when the settings hold none.
                 string initialDataPane = userSettings.CurrentDataPane;
-                if (String.IsNullOrEmpty(initialDataPane) && deeper != null)
+                if (String.IsNullOrEmpty(initialDataPane) && productKey != null)
                 {
-                    string chosenInitial = (string)deeper.GetValue("DataActivePane", String.Empty);
+                    string chosenInitial = (string)productKey.GetValue("DataActivePane", String.Empty);
                     if (!String.IsNullOrEmpty(chosenInitial))
                     {
                         initialDataPane = chosenInitial;
@@ -259,9 +259,9 @@ namespace PhotoToolbox
                 {
                     subKey.Close();
                 }
-                if (deeper != null)
+                if (productKey != null)
                 {
-                    deeper.Close();
+                    productKey.Close();
                 }
             }
             // loaded is true once all three factories are in, even if pane selection later failed
@@ -512,16 +512,16 @@ namespace PhotoToolbox
         // Query and save
         private bool querySaveFiles(Collection<ToolboxImageFileProxy> savees)
         {
-            MessageBoxResult diditsave = MessageBoxResult.No;
+            MessageBoxResult answer = MessageBoxResult.No;
             
-            int unwriteMe = images.dirty(savees);
-            if (unwriteMe > 0)
+            int dirtyCount = images.dirty(savees);
+            if (dirtyCount > 0)
             {
                 // Once badQuit has cleared alive, the prompt offers only Yes and No, so a forced
                 // exit cannot be cancelled.
-                MessageBoxButton whichButs = alive ? MessageBoxButton.YesNoCancel : MessageBoxButton.YesNo;
-                diditsave = MessageBox.Show(String.Format("You have information not written back to {0} image file(s). Do you want to save it now?", unwriteMe), applicationName, whichButs);
-                if (diditsave == MessageBoxResult.Yes)
+                MessageBoxButton buttons = alive ? MessageBoxButton.YesNoCancel : MessageBoxButton.YesNo;
+                answer = MessageBox.Show(String.Format("You have information not written back to {0} image file(s). Do you want to save it now?", dirtyCount), applicationName, buttons);
+                if (answer == MessageBoxResult.Yes)
                 {
                     // The save runs in a modal task before the answer is returned.
                     saveFiles(savees);
@@ -530,7 +530,7 @@ namespace PhotoToolbox
 
             // True means go ahead: nothing was dirty, or the user chose Yes or No. Only Cancel
             // stops the caller.
-            return diditsave != MessageBoxResult.Cancel;
+            return answer != MessageBoxResult.Cancel;
         }
 
         // Shutdown
@@ -578,8 +578,8 @@ namespace PhotoToolbox
             Close();
         }
 
-        // Drag queen
-        private void dragQueen(DragEventArgs dea)
+        // Drag effect
+        private void setDragEffect(DragEventArgs dea)
         {
             // Any file drop is accepted here. Whether each file can be read is decided later, when
             // it is attached.
@@ -977,9 +977,9 @@ namespace PhotoToolbox
             od.Gps = images.Gps;
             od.Dirty = images.DirtyOverlay;
             od.IconMaster = images;
-            Nullable<bool> offScreenTribute = od.ShowDialog();
+            Nullable<bool> result = od.ShowDialog();
             // The overlay options change only when the dialog is confirmed.
-            if (offScreenTribute.Value)
+            if (result.Value)
             {
                 images.ReadOnly = od.ReadOnly;
                 images.Gps = od.Gps;
@@ -1006,12 +1006,12 @@ namespace PhotoToolbox
 
         private void toolboxFrame_dragOverHandler(object sender, DragEventArgs dea)
         {
-            dragQueen(dea);
+            setDragEffect(dea);
         }
 
         private void toolboxFrame_dragEnterHandler(object sender, DragEventArgs dea)
         {
-            dragQueen(dea);
+            setDragEffect(dea);
         }
 
         private void toolboxFrame_dropHandler(object sender, DragEventArgs dea)
@@ -1159,8 +1159,7 @@ namespace PhotoToolbox
             if (Selection.Count == 1)
             {
                 // Single file selection
-                ToolboxImageFileProxy im = Selection[0];
-                setTitle(im.ShortName);
+                setTitle(Selection[0].ShortName);
             }
             else if (Selection.Count == 0)
             {

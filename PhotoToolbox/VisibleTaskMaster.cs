@@ -21,7 +21,7 @@ namespace PhotoToolbox
 
         private PhotoToolboxFrame frame;
 
-        internal VisibleTaskMaster (PhotoToolboxFrame ptf) : base((Window) ptf)
+        internal VisibleTaskMaster (PhotoToolboxFrame ptf) : base(ptf)
         {
             this.frame = ptf;
         }
